@@ -28,24 +28,25 @@ namespace Ixsarel.Python;
 /// clr.AddReference("Ixsarel.Data")
 /// clr.AddReference("Ixsarel.Rendering.Skia")
 ///
-/// from Ixsarel.Python import ChartSurface
+/// from Ixsarel.Python import ChartSurface, DataSeriesFactory
 /// from Ixsarel.Core.Series import FastLineRenderableSeries
-/// from Ixsarel.Core.Axes import NumericAxis
+/// from Ixsarel.Core.Axes import NumericAxis, AxisAlignment
 /// from Ixsarel.Core.Primitives import ChartColor
-/// from Ixsarel.Data.Series import XyDataSeries
 ///
 /// surface = ChartSurface(width=800, height=600)
 /// surface.BackgroundColor = ChartColor.FromRgb(30, 30, 30)
 ///
 /// x_axis = NumericAxis()
 /// x_axis.Id = "x"
+/// x_axis.Alignment = AxisAlignment.Bottom
 /// surface.AddAxis(x_axis)
 ///
 /// y_axis = NumericAxis()
 /// y_axis.Id = "y"
+/// y_axis.Alignment = AxisAlignment.Left
 /// surface.AddAxis(y_axis)
 ///
-/// data = XyDataSeries("Sales", xs, ys)
+/// data = DataSeriesFactory.CreateXySeries(xs, ys)
 /// series_item = FastLineRenderableSeries()
 /// series_item.DataSeries = data
 /// series_item.XAxisId = "x"
@@ -1205,7 +1206,7 @@ public sealed class ChartSurface : IDisposable
                     {
                         commands.Add(new RenderCommand
                         {
-                            Type = RenderCommandType.FillRectangle,
+                            Type = RenderCommandType.FillRect,
                             Bounds = rect2,
                             FillColor = fillColor,
                         });
@@ -1213,7 +1214,7 @@ public sealed class ChartSurface : IDisposable
                     // Border
                     commands.Add(new RenderCommand
                     {
-                        Type = RenderCommandType.DrawRectangle,
+                        Type = RenderCommandType.DrawRect,
                         Bounds = rect2,
                         StrokeColor = strokeColor,
                         StrokeThickness = ann.StrokeThickness,
@@ -1373,7 +1374,7 @@ public sealed class ChartSurface : IDisposable
         // Background
         commands.Add(new RenderCommand
         {
-            Type = RenderCommandType.FillRectangle,
+            Type = RenderCommandType.FillRect,
             Bounds = new Rect(x, y, totalW, totalH),
             FillColor = lc.BackgroundColor,
         });
@@ -1381,7 +1382,7 @@ public sealed class ChartSurface : IDisposable
         // Border
         commands.Add(new RenderCommand
         {
-            Type = RenderCommandType.DrawRectangle,
+            Type = RenderCommandType.DrawRect,
             Bounds = new Rect(x, y, totalW, totalH),
             StrokeColor = lc.BorderColor,
             StrokeThickness = 1,
@@ -1405,7 +1406,7 @@ public sealed class ChartSurface : IDisposable
                 case "square":
                     commands.Add(new RenderCommand
                     {
-                        Type = RenderCommandType.FillRectangle,
+                        Type = RenderCommandType.FillRect,
                         Bounds = new Rect(cx + 2, cy + 2, itemHeight - 4, itemHeight - 4),
                         FillColor = entry.Color,
                     });

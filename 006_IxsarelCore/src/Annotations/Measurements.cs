@@ -2,6 +2,8 @@ using Ixsarel.Core.Primitives;
 
 namespace Ixsarel.Core.Annotations;
 
+using Math = System.Math;
+
 /// <summary>
 /// A 2D distance measurement between two points.
 /// </summary>

@@ -5,6 +5,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Compositing;
 
+using Math = System.Math;
+
 /// <summary>
 /// A label anchored to a world-space position with a leader line.
 /// </summary>
@@ -52,7 +54,7 @@ public sealed class Annotation3D
 
 /// <summary>
 /// Renders leader-line style annotations that anchor labels to 3D data points.
-/// Uses <see cref="DashStyle.Dashed"/> for occluded leader lines and
+/// Uses <see cref="DashStyle.Dash"/> for occluded leader lines and
 /// an arrow-head at the point end.
 /// </summary>
 public sealed class AnnotationRenderer3D
@@ -128,7 +130,7 @@ public sealed class AnnotationRenderer3D
         }
 
         var lineColor = isOccluded ? ann.OccludedLineColor : ann.LineColor;
-        var dashStyle = isOccluded ? DashStyle.Dashed : DashStyle.Solid;
+        var dashStyle = isOccluded ? DashStyle.Dash : DashStyle.Solid;
 
         // Leader line from anchor to label.
         commands.Add(new RenderCommand

@@ -5,6 +5,8 @@ using Ixsarel.Core.Series;
 
 namespace Ixsarel.Core.Compositing;
 
+using Math = System.Math;
+
 public sealed class ColorScaleBar3D
 {
     public const int DefaultGradientSteps = 64;

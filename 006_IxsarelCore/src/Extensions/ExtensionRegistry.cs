@@ -231,7 +231,7 @@ public sealed class ExtensionRegistry : IExtensionRegistry, IDisposable
     /// </summary>
     private void EnforceTierGate(ExtensionDescriptor descriptor)
     {
-        if (descriptor.Tier == ProductTier.BaseData)
+        if (descriptor.Tier == ExtensionTier.Community)
         {
             return; // Open-source extension — no license needed.
         }

@@ -1,5 +1,7 @@
 namespace Ixsarel.Core.LargeData;
 
+using Math = System.Math;
+
 /// <summary>
 /// Threshold-based backpressure policy that switches from Accept to Decimate
 /// when the ingestion queue passes a configurable depth.

@@ -1,5 +1,7 @@
 namespace Ixsarel.Core.LargeData;
 
+using Math = System.Math;
+
 /// <summary>
 /// Result of a decimation operation.
 /// </summary>

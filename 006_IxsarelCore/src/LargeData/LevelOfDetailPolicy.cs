@@ -1,5 +1,7 @@
 namespace Ixsarel.Core.LargeData;
 
+using Math = System.Math;
+
 /// <summary>
 /// Determines which pre-computed LOD level to use based on viewport dimensions.
 /// </summary>

@@ -3,6 +3,8 @@ using System.Runtime.CompilerServices;
 
 namespace Ixsarel.Core.Rendering;
 
+using Math = System.Math;
+
 /// <summary>
 /// CPU-side ambient occlusion baker — hemisphere sampling + raycast visibility.
 /// Reads mesh normals and computes per-vertex occlusion (0.0 = fully occluded, 1.0 = unoccluded).

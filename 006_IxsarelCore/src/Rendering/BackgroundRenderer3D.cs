@@ -6,6 +6,8 @@ using System.Runtime.CompilerServices;
 
 namespace Ixsarel.Core.Rendering;
 
+using Math = System.Math;
+
 /// <summary>
 /// Generates background gradient quad vertices and grid floor line data.
 /// </summary>

@@ -9,9 +9,7 @@ namespace Ixsarel.Core.Rendering;
 /// </summary>
 public enum Msaa3DMode { None = 1, Msaa4x = 4, Msaa8x = 8 }
 
-public enum ToneMappingOperator { Reinhard, AcesFilmic }
-
-public enum TransparencyMode3D { DepthSorted, WeightedBlended }
+public enum TransparencyMode3D { Opaque, DepthSorted, WeightedBlended }
 
 public enum CameraPresetView { Top, Front, Right, Isometric }
 

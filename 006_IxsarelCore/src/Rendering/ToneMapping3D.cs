@@ -3,6 +3,8 @@ using System.Runtime.CompilerServices;
 
 namespace Ixsarel.Core.Rendering;
 
+using Math = System.Math;
+
 /// <summary>
 /// CPU-side tone mapping operators for HDR → LDR conversion.
 ///

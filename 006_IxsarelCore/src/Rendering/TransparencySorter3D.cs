@@ -3,6 +3,8 @@ using System.Runtime.CompilerServices;
 
 namespace Ixsarel.Core.Rendering;
 
+using Math = System.Math;
+
 /// <summary>
 /// Rendering-level transparency sorter for 3D meshes.
 ///

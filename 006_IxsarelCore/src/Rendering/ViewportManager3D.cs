@@ -2,6 +2,8 @@ using System;
 
 namespace Ixsarel.Core.Rendering;
 
+using Math = System.Math;
+
 /// <summary>
 /// Tracks viewport dimensions and DPI, computing correct physical dimensions
 /// for projection matrix updates.

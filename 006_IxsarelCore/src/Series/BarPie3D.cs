@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Ixsarel.Core.Accessibility;
 using Ixsarel.Core.Commands;
 using Ixsarel.Core.Primitives;
 using Ixsarel.Core.Rendering;

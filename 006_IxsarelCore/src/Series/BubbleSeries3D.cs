@@ -5,6 +5,8 @@ using System.Numerics;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// 4-dimensional bubble series with animated pulse effect.
 /// X, Y, Z position + W sized/colored dimension.

@@ -5,6 +5,8 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>Configuration for correlation/phase meter.</summary>
 public sealed class CorrelationMeterConfig
 {

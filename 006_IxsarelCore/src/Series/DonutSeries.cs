@@ -143,7 +143,7 @@ public sealed class DonutSeries : IRenderableSeries
             double labelW      = System.Math.Max(labelStr.Length, pctStr?.Length ?? 0) * labelCharW;
             double labelLines  = pctStr != null ? labelH * 2 : labelH;
 
-            if (cfg.LabelPlacement == DonutLabelPlacement.Inside)
+            if (cfg.LabelPlacement == (int)DonutLabelPlacement.Inside)
             {
                 double rLabel = (rInner + oR) / 2.0;
                 double lx     = cx + exOff + System.Math.Cos(labelAngle) * rLabel;

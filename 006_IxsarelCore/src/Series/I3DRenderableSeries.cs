@@ -1,4 +1,3 @@
-using Ixsarel.Core.Accessibility;
 using Ixsarel.Core.Commands;
 using Ixsarel.Core.Primitives;
 

@@ -6,6 +6,8 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Single point in the Nyquist (complex frequency response) plane.
 /// </summary>

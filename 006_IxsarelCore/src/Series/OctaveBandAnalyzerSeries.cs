@@ -5,6 +5,8 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>Configuration for octave band display.</summary>
 public sealed class OctaveBandConfig
 {

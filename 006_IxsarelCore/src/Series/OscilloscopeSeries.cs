@@ -5,6 +5,8 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>Oscilloscope trigger configuration.</summary>
 public sealed class OscilloscopeTrigger
 {

@@ -3,6 +3,8 @@ using System.Runtime.CompilerServices;
 using System.Numerics;
 using Ixsarel.Core.Primitives;
 namespace Ixsarel.Core.Series;
+
+using Math = System.Math;
 /// <summary>
 /// Recomputes vertex normals for a rows-by-cols height-map mesh stored row-major in a flat float
 /// array, only over the rows marked dirty since the last update.

@@ -5,6 +5,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Series data is held as three independent arrays that may differ in length; the drawing code
 /// checks their lengths before pairing them.

@@ -5,6 +5,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Plots (angle, radius) pairs from DataSeries, with X read as the angle and Y as the radius,
 /// around the centre of the series rectangle.

@@ -5,6 +5,8 @@ using System.Numerics;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Radial surface plot (spherical or cylindrical coordinates).
 /// Data array values define the radius at each (angle, height) grid point.

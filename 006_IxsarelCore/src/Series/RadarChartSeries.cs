@@ -6,6 +6,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Spider chart: each dataset supplies one value per axis, and axes are spaced evenly around a
 /// circle.

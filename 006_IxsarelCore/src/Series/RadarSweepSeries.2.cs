@@ -5,6 +5,8 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 public sealed class RadarSweepSeries : IRenderableSeries
 {
     public IDataSeries DataSeries { get; set; }

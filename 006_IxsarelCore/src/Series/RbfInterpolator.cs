@@ -1,5 +1,7 @@
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Radial Basis Function interpolation with automatic fallback for large N.
 /// RBF: solves A*w=b where A[i,j]=r²*ln(r) (thin plate spline), then evaluates on a grid.

@@ -5,6 +5,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// A 3D series that renders one or more ribbon (triangle strip) channels.
 /// Each ribbon is defined by a polyline of 3D points and a user-configured half-width

@@ -5,6 +5,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// A 3D series that renders N sphere/cube meshes instanced over (x, y, z) data points.
 /// Optionally maps a W data channel to the colour palette.
@@ -26,7 +28,7 @@ public sealed class ScatterSeries3D : I3DRenderableSeries
     private int _pointCount;
 
     private bool _dirty = true;
-    private ScatterConfig3D _config = new();
+    private ScatterConfig3D _config = new() { Palette = HeatmapPalette3D.Rainbow };
 
     // -------------------------------------------------------------------------
     // I3DRenderableSeries

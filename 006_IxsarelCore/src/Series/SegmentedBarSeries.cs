@@ -5,6 +5,8 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 public sealed class SegmentedBarChannel
 {
     public double Value { get; set; }

@@ -8,6 +8,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// A real-time 3D streaming line series with circular buffer and tube mesh generation.
 /// </summary>

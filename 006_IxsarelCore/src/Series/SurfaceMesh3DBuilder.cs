@@ -9,6 +9,8 @@ using Ixsarel.Core.Primitives;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Generates mesh vertex and index data from an <see cref="XYZSurfaceConfig3D"/>.
 /// </summary>

@@ -5,6 +5,8 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// Vertical thermometer / gauge chart. Single value with color thresholds, track, fill, and tick marks.
 /// Useful for progress bars, temperature gauges, and percentage indicators.

@@ -6,9 +6,6 @@ using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;
 
-/// <summary>Indicates the current trend direction of a sparkline data series.</summary>
-public enum TrendDirection { Down, Up, Stable }
-
 /// <summary>Configuration settings for the <see cref="TrendIndicatorWidget"/> rendering layer.</summary>
 public sealed class TrendIndicatorConfig
 {

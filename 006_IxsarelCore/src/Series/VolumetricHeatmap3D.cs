@@ -5,6 +5,8 @@ using Ixsarel.Core.Rendering;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>GPU-ready voxel payload for compute-shader raymarching.</summary>
 public sealed class VolumeDataPayload
 {

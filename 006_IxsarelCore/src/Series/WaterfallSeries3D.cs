@@ -5,6 +5,8 @@ using System.Numerics;
 
 namespace Ixsarel.Core.Series;
 
+using Math = System.Math;
+
 /// <summary>
 /// A 3D waterfall (sonogram history) render series. Stores a rolling 2‑D window of
 /// frequency-magnitude rows and converts them into a mesh of colored quads.

@@ -91,9 +91,9 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
 
         double zRange = cfg.MaxZ - cfg.MinZ;
 
-        bool drawSurface   = cfg.RenderMode is SurfaceRenderMode.SolidSurface
+        bool drawSurface   = cfg.RenderMode is SurfaceRenderMode.Solid
                                               or SurfaceRenderMode.WireframeAndSolid;
-        bool drawWireframe = cfg.RenderMode is SurfaceRenderMode.WireframeOnly
+        bool drawWireframe = cfg.RenderMode is SurfaceRenderMode.Wireframe
                                               or SurfaceRenderMode.WireframeAndSolid;
 
         // Pre-compute projected screen positions for all grid vertices

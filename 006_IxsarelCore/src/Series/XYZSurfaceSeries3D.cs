@@ -1,6 +1,4 @@
 using Ixsarel.Core.Rendering;
-using Ixsarel.Core.Series.Axes3D;
-using Ixsarel.Core.Style;
 
 namespace Ixsarel.Core.Series;
 

@@ -1,5 +1,7 @@
 namespace Ixsarel.Core.Streaming;
 
+using Math = System.Math;
+
 using System.Collections;
 using System.Numerics;
 

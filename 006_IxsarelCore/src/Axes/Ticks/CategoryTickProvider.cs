@@ -2,6 +2,8 @@ using Ixsarel.Core.Primitives;
 
 namespace Ixsarel.Core.Axes.Ticks;
 
+using Math = System.Math;
+
 /// <summary>
 /// Generates tick positions for a category axis where each category is centered at an integer.
 /// </summary>

@@ -2,6 +2,8 @@ using Ixsarel.Core.Primitives;
 
 namespace Ixsarel.Core.Axes.Ticks;
 
+using Math = System.Math;
+
 /// <summary>
 /// Generates evenly-spaced ticks for a numeric axis using "nice" numbers (1, 2, 5 × 10^n).
 /// </summary>

@@ -1,5 +1,3 @@
-using Ixsarel.Core.Extensions.Commercial;
-
 namespace Ixsarel.Core.Extensions.Rendering;
 
 /// <summary>

@@ -1,6 +1,6 @@
-using Ixsarel.Core.Extensions.Commercial;
-
 namespace Ixsarel.Core.Extensions.Replay;
+
+using Math = System.Math;
 
 /// <summary>
 /// Community-tier replay policy that provides basic forward-only replay

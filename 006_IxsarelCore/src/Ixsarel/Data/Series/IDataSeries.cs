@@ -4,10 +4,14 @@ using Ixsarel.Core.Primitives;
 namespace Ixsarel.Data.Series;
 
 /// <summary>
-/// XValues and YValues are spans, so callers read them without copying.
+/// Interface for XY data points (e.g. Line, Scatter). XValues and YValues are spans, so callers
+/// read them without copying.
 /// </summary>
 public interface IDataSeries
 {
+    /// <summary>
+    /// XValues and YValues always hold Count items each.
+    /// </summary>
     int Count { get; }
     DoubleRange XRange { get; }
     DoubleRange YRange { get; }
@@ -19,11 +23,20 @@ public interface IDataSeries
     /// </summary>
     void AppendRange(ReadOnlySpan<double> xs, ReadOnlySpan<double> ys);
     void Clear();
+    /// <summary>
+    /// Raised after every change to the data, including Clear.
+    /// </summary>
     event EventHandler DataChanged;
 }
 
+/// <summary>
+/// Data series of open, high, low, close values. Enables candle and OHLC rendering.
+/// </summary>
 public interface IOhlcDataSeries : IDataSeries
 {
+    /// <summary>
+    /// Each span runs parallel to XValues and holds Count items.
+    /// </summary>
     ReadOnlySpan<double> OpenValues { get; }
     ReadOnlySpan<double> HighValues { get; }
     ReadOnlySpan<double> LowValues { get; }
