@@ -575,10 +575,10 @@ public sealed class ChartSurface : IDisposable
                         }
                     }
                     MergeRange(yId, new DoubleRange(minVal, maxVal));
-                    // With raw data, box i sits at index i, so X spans 0..count-1 unless explicit
-                    // X limits were given.
+                    // With raw data, box i sits at index i, so X spans -0.5..count-0.5 (half a
+                    // unit around the outer boxes, as above) unless explicit X limits were given.
                     if (double.IsNaN(bps.DataXMin) || double.IsNaN(bps.DataXMax))
-                        MergeRange(xId, new DoubleRange(0, bps.RawData.Length - 1));
+                        MergeRange(xId, new DoubleRange(-0.5, bps.RawData.Length - 0.5));
                 }
             }
             // StackedColumn/StackedMountain: per-bar sums + X range from layers
