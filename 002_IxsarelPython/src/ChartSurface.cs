@@ -920,6 +920,11 @@ public sealed class ChartSurface : IDisposable
                 effectiveAxes.Add(defaultYAxis);
             }
 
+            // A logarithmic axis is padded by the fraction in log10 space, so 1..1000 stays above 0.
+            static DoubleRange Grow(AxisCore ax, DoubleRange r, double f) => ax is LogarithmicAxis && r.Min > 0
+                ? new DoubleRange(r.Min / Math.Pow(r.Max / r.Min, f), r.Max * Math.Pow(r.Max / r.Min, f))
+                : r.GrowBy(f);
+
             foreach (var ax in effectiveAxes)
             {
                 if (ax.Alignment == AxisAlignment.Top || ax.Alignment == AxisAlignment.Bottom)
@@ -932,7 +937,7 @@ public sealed class ChartSurface : IDisposable
                         var xr = axisRanges.GetValueOrDefault(ax.Id, globalXRange);
                         if (!xr.IsValid) xr = new DoubleRange(0, 1);
                         // Growth defaults to 10% when the axis fraction is zero or negative.
-                        ax.VisibleRange = xr.GrowBy(ax.GrowByFraction > 0 ? ax.GrowByFraction : 0.1);
+                        ax.VisibleRange = Grow(ax, xr, ax.GrowByFraction > 0 ? ax.GrowByFraction : 0.1);
                     }
                 }
                 else
@@ -942,7 +947,7 @@ public sealed class ChartSurface : IDisposable
                     {
                         var yr = axisRanges.GetValueOrDefault(ax.Id, globalYRange);
                         if (!yr.IsValid) yr = new DoubleRange(0, 1);
-                        ax.VisibleRange = yr.GrowBy(ax.GrowByFraction > 0 ? ax.GrowByFraction : 0.1);
+                        ax.VisibleRange = Grow(ax, yr, ax.GrowByFraction > 0 ? ax.GrowByFraction : 0.1);
                     }
                 }
             }

@@ -54,15 +54,11 @@ namespace Ixsarel.Core.Axes
         public IReadOnlyList<TickInfo> CalculateTicks(int maxTicks = 10)
             => TickProvider.GetTicks(VisibleRange, maxTicks);
 
-        public CoordinateCalculator CreateCoordinateCalculator()
+        public CoordinateCalculator CreateCoordinateCalculator() => CreateCoordinateCalculator(0);
+
+        public virtual CoordinateCalculator CreateCoordinateCalculator(double viewportOffset)
         {
             // Left and right axes are vertical; top and bottom are horizontal.
-            bool isVertical = Alignment is AxisAlignment.Left or AxisAlignment.Right;
-            return new CoordinateCalculator(VisibleRange, 0, ViewportSize, isVertical);
-        }
-
-        public CoordinateCalculator CreateCoordinateCalculator(double viewportOffset)
-        {
             bool isVertical = Alignment is AxisAlignment.Left or AxisAlignment.Right;
             return new CoordinateCalculator(VisibleRange, viewportOffset, ViewportSize, isVertical);
         }

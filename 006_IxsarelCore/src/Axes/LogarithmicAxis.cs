@@ -12,16 +12,15 @@ namespace Ixsarel.Core.Axes
 
         /// <summary>
         /// Maps in log10 space; values at or below zero are clamped to double.Epsilon first, so 1
-        /// to 1000 becomes 0 to 3. This hides the base method, so calls through an AxisCore
-        /// reference get linear mapping and no offset.
+        /// to 1000 becomes 0 to 3, and the calculator takes each data value to log10 likewise.
         /// </summary>
-        public new CoordinateCalculator CreateCoordinateCalculator()
+        public override CoordinateCalculator CreateCoordinateCalculator(double viewportOffset)
         {
             double minLog = System.Math.Log10(System.Math.Max(VisibleRange.Min, double.Epsilon));
             double maxLog = System.Math.Log10(System.Math.Max(VisibleRange.Max, double.Epsilon));
             bool isVertical = Alignment is AxisAlignment.Left or AxisAlignment.Right;
-            return new CoordinateCalculator(new DoubleRange(minLog, maxLog), 0,
-                                            ViewportSize, isVertical);
+            return new CoordinateCalculator(new DoubleRange(minLog, maxLog), viewportOffset,
+                                            ViewportSize, isVertical, logarithmic: true);
         }
     }
 }

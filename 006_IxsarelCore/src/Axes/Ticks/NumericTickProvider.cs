@@ -16,14 +16,14 @@ public sealed class NumericTickProvider : ITickProvider
         // For example, range 0–97 with maxTicks 10 gives a raw step of 9.7, which rounds up to 10,
         // so ticks fall at 0, 10, …, 90.
         double niceStep = NiceNumber(range.Diff / maxTicks, ceil: true);
-        // The first tick is the smallest multiple of the step at or above Min.
-        double niceMin = Math.Ceiling(range.Min / niceStep) * niceStep;
+        // The first tick is the smallest multiple of the step at or above Min. Each tick is a whole
+        // multiple n of the step, so the zero tick is exactly 0 (n = -0 from Ceiling gives 0 too).
 
         var ticks = new List<TickInfo>();
-        // Repeated addition builds up floating-point error, so the bounds use tolerances of half a
-        // step and 1% of a step.
-        for (double v = niceMin; v <= range.Max + niceStep * 0.5; v += niceStep)
+        // The bounds use tolerances of half a step and 1% of a step against rounding.
+        for (double n = Math.Ceiling(range.Min / niceStep); n * niceStep <= range.Max + niceStep * 0.5; n++)
         {
+            double v = n == 0 ? 0 : n * niceStep;
             if (v < range.Min - niceStep * 0.01) continue;
             if (v > range.Max + niceStep * 0.01) break;
             ticks.Add(new TickInfo(v, FormatTick(v, niceStep), isMajor: true));
