@@ -152,16 +152,16 @@ public static class DataResampler
             if (rangeEnd > n - 1)
                 rangeEnd = n - 1;
 
-            // Average of next bucket
+            // Average of next bucket; clamped to n, so for the last inner bucket it is the last
+            // data point alone.
             int nextRangeStart = rangeEnd;
             int nextRangeEnd = (int)((i + 1) * bucketSize) + 1;
-            if (nextRangeEnd > n - 1)
-                nextRangeEnd = n - 1;
+            if (nextRangeEnd > n)
+                nextRangeEnd = n;
 
             double avgX = 0, avgY = 0;
             int nextBucketCount = nextRangeEnd - nextRangeStart;
-            // The next bucket can be empty near the end, where both averages stay zero; the
-            // divisor is held at 1 so nothing divides by zero.
+            // The divisor is held at 1 so nothing divides by zero should the next bucket be empty.
             if (nextBucketCount <= 0)
                 nextBucketCount = 1;
 
