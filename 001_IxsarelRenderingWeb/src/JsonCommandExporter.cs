@@ -171,7 +171,7 @@ public static class JsonCommandExporter
         // decimals, so A=128 gives 0.50.
         if (c.A == 255)
             return $"#{c.R:X2}{c.G:X2}{c.B:X2}";
-        return $"rgba({c.R},{c.G},{c.B},{c.A / 255.0:F2})";
+        return FormattableString.Invariant($"rgba({c.R},{c.G},{c.B},{c.A / 255.0:F2})");
     }
 
     // ── Coordinate sanitization ───────────────────────────────────
