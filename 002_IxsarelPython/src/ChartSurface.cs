@@ -129,7 +129,8 @@ public sealed class ChartSurface : IDisposable
 
     /// <summary>
     /// Applies a named theme to this chart surface.
-    /// This sets the background color and the title and subtitle colors.
+    /// This sets the background color, the title and subtitle colors, and the plot's background,
+    /// gridline and axis text colors.
     /// </summary>
     public void ApplyTheme(ChartTheme theme)
     {
@@ -1054,17 +1055,17 @@ public sealed class ChartSurface : IDisposable
         }
         var passAxes = special ? new List<AxisCore>() : effectiveAxes;
 
-        // The pipeline's own colors are fixed here; the surface background is applied later by
-        // clearing the canvas.
+        // The pipeline's colors come from the applied theme (fixed defaults until one is applied);
+        // the surface background is applied later by clearing the canvas.
         var passData = new RenderPassData
         {
             SeriesRect = new Rect(finalML, finalMT, rectW, rectH),
             Axes = passAxes,
             RenderableSeries = _series,
             CoordinateCalculators = calcs,
-            BackgroundColor = ChartColor.White,
-            GridlineColor = new ChartColor(220, 220, 220, 255),
-            AxisTextColor = ChartColor.Black,
+            BackgroundColor = _themeEngine?.ResolveColor("colors.background") ?? ChartColor.White,
+            GridlineColor = _themeEngine?.ResolveColor("colors.grid") ?? new ChartColor(220, 220, 220, 255),
+            AxisTextColor = _themeEngine?.ResolveColor("colors.foreground") ?? ChartColor.Black,
             ElapsedSinceLastFrame = TimeSpan.FromMilliseconds(16),
         };
 
@@ -1146,6 +1147,7 @@ public sealed class ChartSurface : IDisposable
                             FontSize = ann.FontSize,
                             FontFamily = ann.FontFamily,
                             StrokeColor = strokeColor,
+                            TextAlignment = TextAlignment.Right,
                         });
                     }
                     break;
@@ -1505,6 +1507,7 @@ public sealed class ChartSurface : IDisposable
                 FontSize = WatermarkFontSize,
                 StrokeColor = ChartColor.FromArgb(alpha, TitleColor.R, TitleColor.G, TitleColor.B),
                 P1 = new Vec2(w / 2.0, h / 2.0),
+                TextAlignment = TextAlignment.Center,
                 Tag = WatermarkRotation,
             });
         }
