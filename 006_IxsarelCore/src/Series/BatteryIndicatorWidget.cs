@@ -151,7 +151,8 @@ public sealed class BatteryIndicatorWidget : IRenderableSeries
                 P1 = new Vec2(bx + bw / 2, by + bh + 18),
                 Text = $"{pct:F0}%",
                 FontSize = cfg.LabelFontSize,
-                StrokeColor = cfg.OutlineColor
+                StrokeColor = cfg.OutlineColor,
+                TextAlignment = TextAlignment.Center
             });
         }
     }

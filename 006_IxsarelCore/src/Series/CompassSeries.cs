@@ -126,6 +126,7 @@ public sealed class CompassSeries : IRenderableSeries
                 Text = CardinalLabels[i],
                 FontSize = cfg.LabelFontSize,
                 StrokeColor = labelColor,
+                TextAlignment = TextAlignment.Center,
             });
         }
 
@@ -191,6 +192,7 @@ public sealed class CompassSeries : IRenderableSeries
             Text = $"{cfg.Heading:F0}\u00B0",
             FontSize = cfg.LabelFontSize * 1.2,
             StrokeColor = cfg.LabelColor,
+            TextAlignment = TextAlignment.Center,
         });
     }
 

@@ -138,7 +138,7 @@ public sealed class DonutSeries : IRenderableSeries
             // of 200 the text is "12.5%".
             string pctStr      = cfg.ShowPercentage ? $"{seg.Value / total * 100:F1}%" : null!;
             string labelStr    = seg.Label;
-            string fullLabel   = pctStr != null ? labelStr + "\n" + pctStr : labelStr;
+            string[] lines     = pctStr != null ? [labelStr, pctStr] : [labelStr];
             // Width follows the longer of the two lines, since they are stacked.
             double labelW      = System.Math.Max(labelStr.Length, pctStr?.Length ?? 0) * labelCharW;
             double labelLines  = pctStr != null ? labelH * 2 : labelH;
@@ -153,11 +153,13 @@ public sealed class DonutSeries : IRenderableSeries
                 // the estimated label width.
                 if (arcLen > labelW * 0.6)
                 {
+                    // One DrawText per line, each line one labelH below the one before.
+                    for (int k = 0; k < lines.Length; k++)
                     commands.Add(new RenderCommand
                     {
                         Type        = RenderCommandType.DrawText,
-                        P1          = new Vec2(lx - labelW / 2, ly - labelLines / 2),
-                        Text        = fullLabel,
+                        P1          = new Vec2(lx - labelW / 2, ly - labelLines / 2 + k * labelH),
+                        Text        = lines[k],
                         FontSize    = cfg.FontSize,
                         StrokeColor = cfg.LabelColor,
                         SeriesIndex = 0,
@@ -213,11 +215,12 @@ public sealed class DonutSeries : IRenderableSeries
                 // Text starts one elbow leg past the bend, on the same side as the horizontal leg.
                 double textX = isRight ? elbX + elbW : elbX - elbW - labelW;
                 double textY = elbY - labelLines / 2;
+                for (int k = 0; k < lines.Length; k++)
                 commands.Add(new RenderCommand
                 {
                     Type        = RenderCommandType.DrawText,
-                    P1          = new Vec2(textX, textY),
-                    Text        = fullLabel,
+                    P1          = new Vec2(textX, textY + k * labelH),
+                    Text        = lines[k],
                     FontSize    = cfg.FontSize,
                     StrokeColor = cfg.LabelColor,
                     SeriesIndex = 0,

@@ -89,8 +89,8 @@ public sealed class NumericReadoutWidget : IRenderableSeries
         if (!string.IsNullOrEmpty(cfg.Units))
             text += " " + cfg.Units;
 
-        // The text position is the rect centre moved up by half the font size; it assumes the
-        // renderer centres text horizontally on P1.
+        // The text position is the rect centre moved up by half the font size; the text is centred
+        // horizontally on P1.
         double cx = rect.X + rect.Width / 2;
         double cy = rect.Y + rect.Height / 2 - cfg.FontSize / 2;
 
@@ -98,7 +98,8 @@ public sealed class NumericReadoutWidget : IRenderableSeries
         {
             Type = RenderCommandType.DrawText,
             P1 = new Vec2(cx, cy),
-            Text = text, StrokeColor = cfg.TextColor, FontSize = cfg.FontSize
+            Text = text, StrokeColor = cfg.TextColor, FontSize = cfg.FontSize,
+            TextAlignment = TextAlignment.Center
         });
 
         // Rate of change below
@@ -112,7 +113,8 @@ public sealed class NumericReadoutWidget : IRenderableSeries
             {
                 Type = RenderCommandType.DrawText,
                 P1 = new Vec2(cx, cy + cfg.FontSize + 4),
-                Text = rateText, StrokeColor = cfg.RateColor, FontSize = cfg.RateFontSize
+                Text = rateText, StrokeColor = cfg.RateColor, FontSize = cfg.RateFontSize,
+                TextAlignment = TextAlignment.Center
             });
         }
     }

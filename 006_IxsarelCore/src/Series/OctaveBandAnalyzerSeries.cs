@@ -176,12 +176,12 @@ public sealed class OctaveBandAnalyzerSeries : IRenderableSeries
             double x = sr.X + (i + 0.5) * slotWidth;
             string label = OctaveBands.FormatFrequency(OctaveBands.CenterFrequencies[i]);
 
-            // The label sits 10 px below the series rect, so it is drawn outside the plotting
-            // area.
+            // The label sits just inside the bottom of the series rect, over the bars; below the
+            // rect the plot clip would hide it.
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.DrawText,
-                P1 = new Vec2(x, sr.Y + sr.Height + 10),
+                P1 = new Vec2(x, sr.Y + sr.Height - cfg.LabelFontSize - 2),
                 Text = label,
                 FontSize = cfg.LabelFontSize,
                 StrokeColor = cfg.LabelColor

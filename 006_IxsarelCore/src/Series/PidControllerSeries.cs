@@ -68,8 +68,9 @@ public sealed class PidControllerSeries : IRenderableSeries
             double y = r.Y + r.Height * t;
             double val = cfg.MaxY - t * (cfg.MaxY - cfg.MinY);
             commands.Add(new RenderCommand { Type = RenderCommandType.DrawLine, P1 = new Vec2(r.X, y), P2 = new Vec2(r.X + r.Width, y), StrokeColor = cfg.GridColor, StrokeThickness = 0.5f });
-            // The label sits 10 units above its line and is shown rounded to a whole number.
-            commands.Add(new RenderCommand { Type = RenderCommandType.DrawText, P1 = new Vec2(r.X + 2, y - 10), Text = val.ToString("F0"), StrokeColor = cfg.LabelColor, FontSize = cfg.LabelFontSize });
+            // The label sits 10 units above its line (the top one just below it, inside the rect)
+            // and is shown rounded to a whole number.
+            commands.Add(new RenderCommand { Type = RenderCommandType.DrawText, P1 = new Vec2(r.X + 2, Math.Max(r.Y, y - 10)), Text = val.ToString("F0"), StrokeColor = cfg.LabelColor, FontSize = cfg.LabelFontSize });
         }
 
         // Every series shares one horizontal step sized by the longest array, so shorter series

@@ -85,7 +85,8 @@ public sealed class PowerMeterWidget : IRenderableSeries
             P1 = new Vec2(cx, cy - 10),
             Text = $"{cfg.Watts:F0} W",
             FontSize = cfg.MainFontSize,
-            StrokeColor = cfg.TextColor
+            StrokeColor = cfg.TextColor,
+            TextAlignment = TextAlignment.Center
         });
 
         // Sub-metric labels
@@ -95,7 +96,8 @@ public sealed class PowerMeterWidget : IRenderableSeries
             P1 = new Vec2(cx - radius * 0.35, cy + 20),
             Text = $"{cfg.Voltage:F1}V",
             FontSize = cfg.SubFontSize,
-            StrokeColor = cfg.TextColor
+            StrokeColor = cfg.TextColor,
+            TextAlignment = TextAlignment.Center
         });
 
         // Voltage and current sit left and right of centre at 35% of the radius. Watts show the
@@ -106,7 +108,8 @@ public sealed class PowerMeterWidget : IRenderableSeries
             P1 = new Vec2(cx + radius * 0.35, cy + 20),
             Text = $"{cfg.Current:F2}A",
             FontSize = cfg.SubFontSize,
-            StrokeColor = cfg.TextColor
+            StrokeColor = cfg.TextColor,
+            TextAlignment = TextAlignment.Center
         });
 
         // The energy total is drawn low inside the arc gap area at 55% of the radius.
@@ -116,7 +119,8 @@ public sealed class PowerMeterWidget : IRenderableSeries
             P1 = new Vec2(cx, cy + radius * 0.55),
             Text = $"{cfg.TotalKwh:F2} kWh",
             FontSize = cfg.SubFontSize,
-            StrokeColor = cfg.TextColor
+            StrokeColor = cfg.TextColor,
+            TextAlignment = TextAlignment.Center
         });
     }
 

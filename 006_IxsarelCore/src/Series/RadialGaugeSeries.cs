@@ -73,7 +73,7 @@ public sealed class RadialGaugeSeries : IRenderableSeries
             double ze = ValueToAngle(zone.EndValue, cfg);
             // Because ValueToAngle clamps, zones that run past Min or Max are cut off at the arc
             // ends. A zone whose EndValue is below its StartValue gives a negative sweep.
-            double zSweep = ze - za;
+            double zSweep = za - ze;
             DrawArc(commands, cx, cy, radius, cfg.ArcThickness, za, zSweep, zone.Color);
         }
 

@@ -95,7 +95,8 @@ public sealed class StatusLampWidget : IRenderableSeries
                     P1 = new Vec2(cx, cy + cfg.LampRadius + 6),
                     Text = lamp.Label,
                     FontSize = cfg.LabelFontSize,
-                    StrokeColor = cfg.LabelColor
+                    StrokeColor = cfg.LabelColor,
+                    TextAlignment = TextAlignment.Center
                 });
             }
         }

@@ -297,6 +297,7 @@ public sealed class VuMeterSeries : IRenderableSeries
                 Text        = $"{currentDb:F0}",
                 FontSize    = cfg.LabelFontSize,
                 StrokeColor = cfg.LabelColor,
+                TextAlignment = isVertical ? TextAlignment.Left : TextAlignment.Center,
             });
 
             currentDb += step;
