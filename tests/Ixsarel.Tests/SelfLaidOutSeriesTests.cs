@@ -478,6 +478,9 @@ public class SelfLaidOutSeriesTests
     [InlineData("PowerMeter", 0.5, "650 W|230.0V|2.80A|12.30 kWh")]
     [InlineData("Compass", 0.5, "30°|N|NE|E|S|W")]
     [InlineData("VuMeter", 0.075, "-60|-36|0")]
+    [InlineData("RadialGauge", 0.5, "72.0|0|100")]
+    [InlineData("RadarChart", 0.5, "Speed|Range|Comfort")]
+    [InlineData("LinearGauge", 0.5, "65.0")]
     public void WidgetLabels_AnchoredAtACentre_AreCentredOnIt(string name, double firstXFraction, string texts)
     {
         var r = Render(Cases[name]().Series);

@@ -101,7 +101,7 @@ public sealed class DigitalSignalSeries : IRenderableSeries
             // The box covers the top 30% of the lane, which is the band around the high level at
             // 15%.
             commands.Add(new RenderCommand { Type = RenderCommandType.FillRect, Bounds = new Rect(x1, laneTop, x2 - x1, laneHeight * 0.3), FillColor = ann.Color });
-            commands.Add(new RenderCommand { Type = RenderCommandType.DrawText, P1 = new Vec2((x1 + x2) / 2, laneTop + laneHeight * 0.15), Text = ann.Text, FontSize = cfg.AnnotationFontSize, StrokeColor = ChartColor.FromRgb(255, 255, 255) });
+            commands.Add(new RenderCommand { Type = RenderCommandType.DrawText, P1 = new Vec2((x1 + x2) / 2, laneTop + laneHeight * 0.15), Text = ann.Text, TextAlignment = TextAlignment.Center, FontSize = cfg.AnnotationFontSize, StrokeColor = ChartColor.FromRgb(255, 255, 255) });
         }
     }
 

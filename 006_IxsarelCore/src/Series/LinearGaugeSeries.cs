@@ -145,6 +145,7 @@ public sealed class LinearGaugeSeries : IRenderableSeries
                 Type = RenderCommandType.DrawText,
                 P1 = new Vec2(labelX, labelY),
                 Text = cfg.Value.ToString("F1"),
+                TextAlignment = cfg.Orientation == LinearGaugeOrientation.Horizontal ? TextAlignment.Center : TextAlignment.Left,
                 FontSize = cfg.LabelFontSize,
                 StrokeColor = cfg.TickColor,
             });

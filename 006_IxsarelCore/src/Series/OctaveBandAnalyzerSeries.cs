@@ -183,6 +183,7 @@ public sealed class OctaveBandAnalyzerSeries : IRenderableSeries
                 Type = RenderCommandType.DrawText,
                 P1 = new Vec2(x, sr.Y + sr.Height - cfg.LabelFontSize - 2),
                 Text = label,
+                TextAlignment = TextAlignment.Center,
                 FontSize = cfg.LabelFontSize,
                 StrokeColor = cfg.LabelColor
             });

@@ -87,7 +87,7 @@ public sealed class RadarChartSeries : IRenderableSeries
                 double angle = -Math.PI / 2 + i * angleStep;
                 double lx = cx + (plotRadius + 15) * Math.Cos(angle);
                 double ly = cy + (plotRadius + 15) * Math.Sin(angle);
-                commands.Add(new RenderCommand { Type = RenderCommandType.DrawText, P1 = new Vec2(lx, ly), Text = CategoryLabels[i], FontSize = LabelFontSize, StrokeColor = LabelColor });
+                commands.Add(new RenderCommand { Type = RenderCommandType.DrawText, P1 = new Vec2(lx, ly), Text = CategoryLabels[i], TextAlignment = TextAlignment.Center, FontSize = LabelFontSize, StrokeColor = LabelColor });
             }
         }
 

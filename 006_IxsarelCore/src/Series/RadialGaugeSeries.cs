@@ -116,6 +116,7 @@ public sealed class RadialGaugeSeries : IRenderableSeries
                 Type = RenderCommandType.DrawText,
                 P1 = new Vec2(cx, cy + radius * 0.4),
                 Text = label,
+                TextAlignment = TextAlignment.Center,
                 FontSize = cfg.ValueLabelFontSize,
                 StrokeColor = ChartColor.FromRgb(255, 255, 255)
             });
@@ -222,6 +223,7 @@ public sealed class RadialGaugeSeries : IRenderableSeries
                     cx + labelR * Math.Cos(majorAngleRad),
                     cy - labelR * Math.Sin(majorAngleRad)),
                 Text = majorValue.ToString("F0"),
+                TextAlignment = TextAlignment.Center,
                 FontSize = 10.0,
                 StrokeColor = cfg.TickColor
             });
