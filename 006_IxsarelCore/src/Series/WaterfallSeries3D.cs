@@ -151,7 +151,7 @@ public sealed class WaterfallSeries3D : I3DRenderableSeries
 
         var firstRow = _rows[0];
         // Every row's mesh layout is sized from the first stored row's length, and shorter rows
-        // write fewer vertices into the same per-frame stride.
+        // write fewer vertices.
         var binCount = firstRow.Length;
         if (binCount < 2)
         {
@@ -209,9 +209,9 @@ public sealed class WaterfallSeries3D : I3DRenderableSeries
             var front = f * spacing; // Z increases for older frames
             // binCount is at least 2 here, so X always spans from 0 to 1 across the bins.
             var xCoord = binCount > 1 ? 1f / (binCount - 1) : 1f;
-            // Each frame starts at a fixed stride, so indices stay valid even if the previous row
-            // wrote fewer vertices.
-            var vBase = (uint)(f * vertsPerFrame);
+            // Each frame starts where the previous one stopped writing, so indices stay valid even
+            // if the previous row wrote fewer vertices.
+            var vBase = (uint)(vertOffset / kFloatsPerVertex);
 
             // Bin 0..binCount-1: normalize dB to [0,1], clamp, apply heightScale.
             int binsToUse = Math.Min(row.Length, binCount);
