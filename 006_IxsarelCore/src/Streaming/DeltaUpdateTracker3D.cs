@@ -291,7 +291,7 @@ public sealed class DeltaUpdateTracker3D
 
         // The face normals of the four quadrants around the vertex are summed; any quadrant that
         // runs off the grid edge is skipped.
-        TryAddFaceNormal(verts, ref accum, ref valid, center, row,   col,   row-1, col,   row,   col-1);
+        TryAddFaceNormal(verts, ref accum, ref valid, center, row,   col-1, row-1, col-1, row-1, col  );
         TryAddFaceNormal(verts, ref accum, ref valid, center, row-1, col,   row-1, col+1, row,   col+1);
         TryAddFaceNormal(verts, ref accum, ref valid, center, row,   col+1, row+1, col+1, row+1, col  );
         TryAddFaceNormal(verts, ref accum, ref valid, center, row+1, col,   row+1, col-1, row,   col-1);
@@ -319,7 +319,7 @@ public sealed class DeltaUpdateTracker3D
         var p1 = ReadPos(verts, r1, c1);
         var p2 = ReadPos(verts, r2, c2);
         // The third corner is bounds-checked but takes no part in the cross product.
-        var n  = Vector3.Cross(p1 - center, p2 - center);
+        var n  = Vector3.Cross(p2 - center, p1 - center);
         accum += n;
         count++;
     }
