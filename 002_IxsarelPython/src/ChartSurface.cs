@@ -517,6 +517,14 @@ public sealed class ChartSurface : IDisposable
             }
         }
 
+        // Bar-like series pad their category range by half their mean pitch (half a unit for one
+        // point), so the outer bars, BarWidthFraction of the pitch wide, stay inside the axis.
+        static DoubleRange HalfPitch(DoubleRange r, int count)
+        {
+            double pad = count > 1 ? r.Diff / (count - 1) / 2 : 0.5;
+            return new DoubleRange(r.Min - pad, r.Max + pad);
+        }
+
         // Compute ranges with correct axis IDs for each series
         foreach (var rs in _series)
         {
@@ -589,7 +597,7 @@ public sealed class ChartSurface : IDisposable
                 foreach (var layer in scs.Layers)
                 {
                     if (layer.XRange is { IsValid: true })
-                        MergeRange(xId, layer.XRange);
+                        MergeRange(xId, HalfPitch(layer.XRange, layer.Count));
                 }
                 // Y range: per-position total across all layers (cumulative sum or 100% normalized)
                 if (scs.Layers.Count > 0)
@@ -661,7 +669,7 @@ public sealed class ChartSurface : IDisposable
                     // For horizontal bars the categories go on the Y axis, so the layers' X values
                     // are merged into yId and the stacked totals into xId.
                     if (layer.XRange is { IsValid: true })
-                        MergeRange(yId, layer.XRange);
+                        MergeRange(yId, HalfPitch(layer.XRange, layer.Count));
                 }
                 if (ssb.Layers.Count > 0)
                 {
@@ -772,10 +780,7 @@ public sealed class ChartSurface : IDisposable
                 // so columns from a specified baseline render correctly.
                 // Also ensure Y range is valid (min < max) even when all data values
                 // are identical — otherwise CoordinateCalculator produces Width=0.
-                if (colDs.XRange is { IsValid: true } xr)
-                    MergeRange(xId, xr);
-                else if (colDs.Count == 1)
-                    MergeRange(xId, new DoubleRange(colDs.XRange.Min - 0.5, colDs.XRange.Max + 0.5));
+                MergeRange(xId, HalfPitch(colDs.XRange, colDs.Count));
 
                 // Both limits start at the baseline, so the range always contains it; baseline 0
                 // with values 3..7 gives 0..7.
@@ -830,12 +835,18 @@ public sealed class ChartSurface : IDisposable
                     MergeRange(yId, new DoubleRange(eyMin, eyMax));
                 }
             }
+            else if (rs is DigitalBandRenderableSeries dbs && (dbs.UpperSeries ?? dbs.DataSeries) is { } up && dbs.LowerSeries is { } lo)
+            {
+                // The band spans both signals, the upper one being UpperSeries or else DataSeries.
+                MergeRange(xId, new DoubleRange(Math.Min(up.XRange.Min, lo.XRange.Min), Math.Max(up.XRange.Max, lo.XRange.Max)));
+                MergeRange(yId, new DoubleRange(Math.Min(up.YRange.Min, lo.YRange.Min), Math.Max(up.YRange.Max, lo.YRange.Max)));
+            }
             else if (rs.DataSeries is { } ds2)
             {
                 // A single-point series has no valid range, so it gets half a unit of padding on
                 // each side.
                 if (ds2.XRange is { IsValid: true } xr2)
-                    MergeRange(xId, ds2.XRange);
+                    MergeRange(xId, rs is FastCandlestickRenderableSeries ? HalfPitch(xr2, ds2.Count) : xr2);
                 else if (ds2.Count == 1)
                     MergeRange(xId, new DoubleRange(ds2.XRange.Min - 0.5, ds2.XRange.Max + 0.5));
 

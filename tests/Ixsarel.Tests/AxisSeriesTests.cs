@@ -68,7 +68,6 @@ public class AxisSeriesTests
 
     static IRenderableSeries Stacked(IRenderableSeries s, bool hundred)
     {
-        // Columns and bars get six categories: with fewer than five, 10 % axis padding cuts the outer ones.
         var mountain = s is StackedMountainRenderableSeries;
         double[] x = mountain ? [0, 1, 2, 3] : Xs;
         Ixsarel.Data.Series.XyDataSeries a = Xy(x, new double[] { 2, 3, 1, 4, 2, 3 }[..x.Length]),
@@ -160,9 +159,10 @@ public class AxisSeriesTests
     }
 
     [Theory]
-    // Stacked sums (column, and bar with the value axis horizontal): per-position totals 3, -3, 4 and the zero baseline.
-    [InlineData("StackedColumnSums", 0, 2, -3, 4)]
-    [InlineData("StackedBarSums", -3, 4, 0, 2)]
+    // Stacked sums (column, and bar with the value axis horizontal): per-position totals 3, -3, 4 and the zero baseline;
+    // bar-like categories are padded by half their pitch.
+    [InlineData("StackedColumnSums", -0.5, 2.5, -3, 4)]
+    [InlineData("StackedBarSums", -3, 4, -0.5, 2.5)]
     [InlineData("StackedMountain100", 0, 2, 0, 100)]
     // Box positions: half a unit around XPositions (pre-computed) or around indices 0..n-1 (raw data).
     [InlineData("BoxPlotPrecomputed", 0.5, 3.5, 1, 9)]
@@ -170,8 +170,8 @@ public class AxisSeriesTests
     // Gantt: X from earliest start to latest end, Y rows padded half a unit.
     [InlineData("Gantt", 0, 9, -0.5, 2.5)]
     // Column baseline is always inside the Y range; equal values and baseline get half a unit either side.
-    [InlineData("ColumnBaseline", 0, 2, 0, 7)]
-    [InlineData("ColumnFlat", 0, 2, 1.5, 2.5)]
+    [InlineData("ColumnBaseline", -0.5, 2.5, 0, 7)]
+    [InlineData("ColumnFlat", -0.5, 2.5, 1.5, 2.5)]
     // Error bars widen Y: asymmetric High/Low win over ErrorY; ErrorY is symmetric.
     [InlineData("ErrorHighLow", 0, 1, 7, 21)]
     [InlineData("ErrorY", 0, 1, 5, 21)]
@@ -207,6 +207,52 @@ public class AxisSeriesTests
         static (double, double) R(DoubleRange r) => (Math.Round(r.Min, 9), Math.Round(r.Max, 9));
         Assert.Equal(R(new DoubleRange(x0, x1).GrowBy(0.05)), R(xAxis.VisibleRange));
         Assert.Equal(R(new DoubleRange(y0, y1).GrowBy(0.05)), R(yAxis.VisibleRange));
+    }
+
+    [Theory]
+    [InlineData("FastColumn")] [InlineData("StackedColumn")] [InlineData("StackedBar")] [InlineData("FastCandlestick")]
+    public void BarLikeSeries_OnRegisteredAxes_KeepTheirOuterBarsInsideThePlot(string name)
+    {
+        using var surface = new ChartSurface { Width = 400, Height = 300 };
+        var categories = new CategoryAxis { Id = "DefaultXAxis", Alignment = AxisAlignment.Bottom };
+        categories.SetLabels(["Mon", "Tue", "Wed", "Thu", "Fri"]);
+        surface.AddAxis(categories);
+        surface.AddAxis(new NumericAxis { Id = "DefaultYAxis", Alignment = AxisAlignment.Left });
+        surface.AddSeries(name == "FastColumn"
+            ? new FastColumnRenderableSeries { DataSeries = Xy(Xs[..5], Ys[..5]), Fill = Key }
+            : Build(name).Series);
+        var (png, commands, plot) = Render(surface);
+        using var _ = png;
+
+        var bars = commands.Where(c => Type(c) == "FillRect").ToList();
+        Assert.NotEmpty(bars);
+        foreach (var (x, y) in bars.SelectMany(Extent))
+        {
+            Assert.InRange(x, plot.X - 1, plot.Right + 1);
+            Assert.InRange(y, plot.Y - 1, plot.Bottom + 1);
+        }
+    }
+
+    [Fact]
+    public void DigitalBand_WithUpperAndLowerSeries_SpansThePlotOnBothSignals()
+    {
+        double[] x = [0, 1, 2, 3, 4, 5, 6, 7, 8, 9];
+        using var surface = new ChartSurface { Width = 400, Height = 300 };
+        surface.AddSeries(new DigitalBandRenderableSeries
+        {
+            UpperSeries = Xy(x, [1, 1, 0, 1, 1, 0, 0, 1, 1, 1]), LowerSeries = Xy(x, [0, 0, 0, 0, 1, 0, 0, 0, 0, 0]),
+        });
+        var (png, commands, plot) = Render(surface);
+        using var _ = png;
+
+        var points = commands.Where(c => Type(c) == "DrawPolyline").SelectMany(Extent).ToList();
+        Assert.All(points, p => Assert.True(p.X >= plot.X - 1 && p.X <= plot.Right + 1 && p.Y >= plot.Y - 1 && p.Y <= plot.Bottom + 1));
+        // One step edge a sample, none pressed onto the plot edge; 10 % padding each side leaves
+        // the data 1/1.2 of the plot on both axes.
+        var edges = points.Select(p => Math.Round(p.X, 6)).Distinct().Order().ToList();
+        Assert.Equal(10, edges.Count);
+        Assert.True(edges[^1] - edges[0] > 0.8 * plot.Width);
+        Assert.True(points.Max(p => p.Y) - points.Min(p => p.Y) > 0.8 * plot.Height);
     }
 
     [Fact]
