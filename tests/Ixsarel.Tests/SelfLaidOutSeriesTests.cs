@@ -492,6 +492,18 @@ public class SelfLaidOutSeriesTests
     }
 
     [Fact]
+    public void Dial_AtHalfRange_PointsStraightUp()
+    {
+        var dial = new ControlChannel { InputType = ControlInputType.Dial, CurrentValue = 50 };
+        var r = Render(new BidirectionalControlWidget { Config = new BidirectionalControlConfig { Channels = [dial] } });
+        var rim = r.Series.Single(c => Type(c) == "DrawEllipse");
+        var pointer = r.Series.Single(c => Type(c) == "DrawLine");
+
+        Assert.Equal(Num(rim, "cx"), Num(pointer, "x2"), 6);
+        Assert.Equal(Num(rim, "cy") - 16 * 0.8, Num(pointer, "y2"), 6);
+    }
+
+    [Fact]
     public void NumericReadout_ValueText_IsCentredInThePng()
     {
         var r = Render(Cases["NumericReadout"]().Series);

@@ -87,7 +87,7 @@ public class ThreeDOverlayStreamingTests
         var list = new RenderCommandList();
         new ChartOverlay3D { Subtitle = "sub", Watermark = "wm" }.Render(300, 200, list);
         Assert.Equal(new Vec2(150, 12), list.Commands[0].P1);
-        Assert.Equal((new Vec2(290, 190), TextAlignment.Right), (list.Commands[1].P1, list.Commands[1].TextAlignment));
+        Assert.Equal((new Vec2(290, 180), TextAlignment.Right), (list.Commands[1].P1, list.Commands[1].TextAlignment));
         list.Clear();
         new ChartOverlay3D { Title = "t", Subtitle = "sub" }.Render(300, 200, list);
         Assert.Equal(new Vec2(150, 12 + 18 + 4), list.Commands[1].P1);
@@ -141,6 +141,22 @@ public class ThreeDOverlayStreamingTests
     }
 
     [Fact]
+    public void Annotation_TextLiesInsideItsRectangle()
+    {
+        var cam = new Camera3D { Position = new(0, 0, 5) };
+        cam.Update(400, 300);
+        var list = new RenderCommandList();
+        new AnnotationRenderer3D().Render(cam, 400, 300, [new Annotation3D { Text = "Ag", FontSize = 20 }], list);
+        var box = list.Commands[3].Bounds; // after the leader and two arrow strokes
+        using var bmp = Draw(list, 400, 300);
+        var ys = (from y in Enumerable.Range(0, 300) from x in Enumerable.Range(0, 400)
+                  where bmp.GetPixel(x, y).Red > 200 select y).ToList(); // white text only
+        Assert.NotEmpty(ys);
+        Assert.InRange(ys.Min(), box.Y, box.Bottom);
+        Assert.InRange(ys.Max(), box.Y, box.Bottom);
+    }
+
+    [Fact]
     public void LinearTicks_SpanMinusOneToOneOnTheirAxisWithFormattedValues()
     {
         var ticks = AxisLabelProjector3D.GenerateLinearTicks(Axis3D.Y, 0, 100, 5, 0.5f, -1f, "F0");
@@ -179,6 +195,32 @@ public class ThreeDOverlayStreamingTests
         Assert.Equal(3, count);
         Assert.Equal([new Vector3(4, 0, 0), new Vector3(4, 1, 0), new Vector3(4, 2, 0)], data.ToArray());
         Assert.False(feed.Buffer.TryAcquireRead(out _, out _));
+    }
+
+    [Fact]
+    public void Buffer_ProducerAndConsumerThreads_NoAcquiredFrameHoldsTwoValues()
+    {
+        var buf = new DataBuffer3D(256);
+        int acquired = 0, mixed = 0;
+        var producer = new Thread(() =>
+        {
+            for (int i = 1; i <= 20000; i++) { buf.GetWriteSpan().Fill(new Vector3(i)); buf.PublishWrite(256); }
+        });
+        var consumer = new Thread(() =>
+        {
+            while (producer.IsAlive || buf.HasNewData)
+                if (buf.TryAcquireRead(out var frame, out _))
+                {
+                    acquired++;
+                    var first = frame[0];
+                    foreach (var p in frame) if (p != first) { mixed++; break; }
+                }
+        });
+        producer.Start();
+        consumer.Start();
+        Assert.True(producer.Join(60_000) && consumer.Join(60_000));
+        Assert.True(acquired > 0);
+        Assert.Equal(0, mixed);
     }
 
     [Fact]

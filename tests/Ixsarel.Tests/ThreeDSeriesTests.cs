@@ -157,6 +157,21 @@ public class ThreeDSeriesTests
     }
 
     [Fact]
+    public void PolarCylindrical_NormalsAndFrontFacesPointAwayFromTheAxis()
+    {
+        var polar = new PolarSurface3D { Config = new PolarSurfaceConfig3D { Mode = PolarMode3D.Cylindrical } };
+        polar.SetData([[1, 1, 1], [1, 1, 1], [1, 1, 1], [1, 1, 1], [1, 1, 1]]);
+        var list = new RenderCommandList3D();
+        polar.OnDraw3D(list, Pass(0));
+        var (v, t) = (list.Commands[0].VertexData!, list.Commands[0].Indices!);
+        Vector3 P(uint i) => new(v[i * 12], v[i * 12 + 1], v[i * 12 + 2]);
+
+        Assert.Equal(-1f, v[7 * 12 + 3], 4); // the vertex at angle π, mid height, sits at x = -1: its normal is -X
+        var outward = (P(t[0]) + P(t[1]) + P(t[2])) with { Y = 0 };
+        Assert.True(Vector3.Dot(Vector3.Cross(P(t[1]) - P(t[0]), P(t[2]) - P(t[0])), outward) > 0);
+    }
+
+    [Fact]
     public void RingBuffers_KeepTheNewestEntriesInOrder()
     {
         var line = new StreamingLineSeries3D { Config = new StreamingLineConfig3D { MaxHistory = 3, TubeRadius = 0.1f } };

@@ -171,7 +171,7 @@ public sealed class AnnotationRenderer3D
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.DrawText,
-            P1 = labelPos,
+            P1 = new Vec2(labelPos.X, labelPos.Y - ann.FontSize / 2),
             Text = ann.Text,
             FontSize = ann.FontSize,
             StrokeColor = ann.TextColor,

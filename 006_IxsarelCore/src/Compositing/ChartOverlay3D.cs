@@ -65,7 +65,7 @@ public sealed class ChartOverlay3D
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.DrawText,
-                P1 = new Vec2(viewportWidth - WatermarkMargin, viewportHeight - WatermarkMargin),
+                P1 = new Vec2(viewportWidth - WatermarkMargin, viewportHeight - WatermarkMargin - WatermarkFontSize),
                 Text = Watermark,
                 FontSize = WatermarkFontSize,
                 StrokeColor = WatermarkColor,

@@ -116,7 +116,7 @@ public sealed class BidirectionalControlWidget : IRenderableSeries
     /// <summary>Calculate dial angle in radians from normalized value.</summary>
     public static double DialAngle(double normalized)
     {
-        // Dial sweeps from -135 degrees to +135 degrees
+        // Dial sweeps from -135 degrees to +135 degrees, clockwise from 12 o'clock
         return (-135 + normalized * 270) * Math.PI / 180.0;
     }
 
@@ -251,7 +251,7 @@ public sealed class BidirectionalControlWidget : IRenderableSeries
                     {
                         Type = RenderCommandType.DrawLine,
                         P1 = new Vec2(dialX, dialY),
-                        P2 = new Vec2(dialX + Math.Cos(angle) * r * 0.8, dialY + Math.Sin(angle) * r * 0.8),
+                        P2 = new Vec2(dialX + Math.Sin(angle) * r * 0.8, dialY - Math.Cos(angle) * r * 0.8),
                         StrokeColor = cfg.DialColor,
                         StrokeThickness = 2,
                     });

@@ -201,7 +201,7 @@ public sealed class PolarSurface3D : I3DRenderableSeries
         }
 
         // Compute normals from triangle faces.
-        ComputeNormals(angleSteps, heightSteps, _vertexCache, totalVerts);
+        ComputeNormals(angleSteps, heightSteps, _vertexCache, totalVerts, cylindrical);
 
         // Generate indices (triangle grid).
         int ii = 0;
@@ -213,6 +213,7 @@ public sealed class PolarSurface3D : I3DRenderableSeries
                 uint i10 = (uint)((ai + 1) * heightSteps + hi);
                 uint i01 = (uint)(ai * heightSteps + hi + 1);
                 uint i11 = (uint)((ai + 1) * heightSteps + hi + 1);
+                if (cylindrical) (i10, i01) = (i01, i10);
 
                 // Both triangles list their corners in the same turning order as the triangles in
                 // ComputeNormals, so faces and normals agree.
@@ -238,7 +239,7 @@ public sealed class PolarSurface3D : I3DRenderableSeries
     /// <summary>
     /// Compute per-vertex normals by summing adjacent triangle normals.
     /// </summary>
-    private static void ComputeNormals(int rows, int cols, float[] verts, int totalVerts)
+    private static void ComputeNormals(int rows, int cols, float[] verts, int totalVerts, bool cylindrical)
     {
         // Zero out normals.
         for (int v = 0; v < totalVerts; v++)
@@ -257,6 +258,8 @@ public sealed class PolarSurface3D : I3DRenderableSeries
                 int a = r * cols + c;       // top-left
                 int b = (r + 1) * cols + c; // bottom-left
                 int d = r * cols + c + 1;   // top-right
+                // Cylindrical height runs up where phi runs down: swap to keep faces outward.
+                if (cylindrical) (b, d) = (d, b);
 
                 Vector3 pa = ReadPosition(verts, a);
                 Vector3 pb = ReadPosition(verts, b);

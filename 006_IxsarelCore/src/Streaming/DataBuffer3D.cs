@@ -108,9 +108,7 @@ public sealed class DataBuffer3D
         _lengths[_writeSlot] = count;
 
         // Swap write and ready pointers — producer takes over the old ready slot.
-        int oldReady = _readySlot;
-        _readySlot = _writeSlot;
-        _writeSlot = oldReady;
+        _writeSlot = Interlocked.Exchange(ref _readySlot, _writeSlot);
 
         // The flag is set only after the swap; a reader that sees it then finds the new slot in
         // _readySlot.
@@ -145,9 +143,7 @@ public sealed class DataBuffer3D
         }
 
         // Swap ready + read slots — consumer takes the freshest data.
-        int oldRead = _readSlot;
-        _readSlot = _readySlot;
-        _readySlot = oldRead;
+        _readSlot = Interlocked.Exchange(ref _readySlot, _readSlot);
 
         // If the producer publishes several times between reads, only the newest frame is returned
         // and the earlier ones are overwritten.
