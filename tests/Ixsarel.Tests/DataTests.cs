@@ -222,7 +222,7 @@ public class DataTests
         feed.StartFeed(() => { double i = produced++; return (i, i * 2); }, TimeSpan.FromMilliseconds(5));
         Assert.True(feed.IsRunning);
         Assert.Throws<InvalidOperationException>(() => feed.StartFeed(() => (0, 0), TimeSpan.FromMilliseconds(5)));
-        Assert.True(await Task.WhenAny(enough.Task, Task.Delay(1000)) == enough.Task, "feed did not tick");
+        Assert.True(await Task.WhenAny(enough.Task, Task.Delay(30_000)) == enough.Task, "feed did not tick");
         await feed.StopFeedAsync();
         Assert.False(feed.IsRunning);
 

@@ -200,19 +200,25 @@ public class ThreeDOverlayStreamingTests
     [Fact]
     public void Buffer_ProducerAndConsumerThreads_NoAcquiredFrameHoldsTwoValues()
     {
-        var buf = new DataBuffer3D(256);
+        var buf = new DataBuffer3D(16);
         int acquired = 0, mixed = 0;
+        bool done = false;
+        using var start = new Barrier(2);
         var producer = new Thread(() =>
         {
-            for (int i = 1; i <= 20000; i++) { buf.GetWriteSpan().Fill(new Vector3(i)); buf.PublishWrite(256); }
+            start.SignalAndWait();
+            for (int i = 1; i <= 200_000; i++) { buf.GetWriteSpan().Fill(new Vector3(i)); buf.PublishWrite(16); }
+            Volatile.Write(ref done, true);
         });
         var consumer = new Thread(() =>
         {
-            while (producer.IsAlive || buf.HasNewData)
+            start.SignalAndWait();
+            while (!Volatile.Read(ref done) || buf.HasNewData)
                 if (buf.TryAcquireRead(out var frame, out _))
                 {
                     acquired++;
                     var first = frame[0];
+                    Thread.SpinWait(50); // holds the frame a while, as a renderer would
                     foreach (var p in frame) if (p != first) { mixed++; break; }
                 }
         });
