@@ -122,6 +122,16 @@ public class AxisSeriesTests
         }
     }
 
+    /// <summary>Every point lies inside the plot, give or take a pixel.</summary>
+    static void AssertInside(IEnumerable<(double X, double Y)> points, Rect plot)
+    {
+        foreach (var (x, y) in points)
+        {
+            Assert.InRange(x, plot.X - 1, plot.Right + 1);
+            Assert.InRange(y, plot.Y - 1, plot.Bottom + 1);
+        }
+    }
+
     static int CountPixels(SKBitmap png, Rect r, ChartColor c, int tol = 24)
     {
         int n = 0;
@@ -149,12 +159,7 @@ public class AxisSeriesTests
         using var _ = png;
 
         Assert.Contains(commands, c => Type(c) == type);
-        foreach (var c in commands)
-            foreach (var (x, y) in Extent(c))
-            {
-                Assert.InRange(x, plot.X - 1, plot.Right + 1);
-                Assert.InRange(y, plot.Y - 1, plot.Bottom + 1);
-            }
+        AssertInside(commands.SelectMany(Extent), plot);
         Assert.True(CountPixels(png, plot, Key) >= 20, $"{name}: too few pixels of its colour");
     }
 
@@ -226,11 +231,7 @@ public class AxisSeriesTests
 
         var bars = commands.Where(c => Type(c) == "FillRect").ToList();
         Assert.NotEmpty(bars);
-        foreach (var (x, y) in bars.SelectMany(Extent))
-        {
-            Assert.InRange(x, plot.X - 1, plot.Right + 1);
-            Assert.InRange(y, plot.Y - 1, plot.Bottom + 1);
-        }
+        AssertInside(bars.SelectMany(Extent), plot);
     }
 
     [Fact]
@@ -246,7 +247,7 @@ public class AxisSeriesTests
         using var _ = png;
 
         var points = commands.Where(c => Type(c) == "DrawPolyline").SelectMany(Extent).ToList();
-        Assert.All(points, p => Assert.True(p.X >= plot.X - 1 && p.X <= plot.Right + 1 && p.Y >= plot.Y - 1 && p.Y <= plot.Bottom + 1));
+        AssertInside(points, plot);
         // One step edge a sample, none pressed onto the plot edge; 10 % padding each side leaves
         // the data 1/1.2 of the plot on both axes.
         var edges = points.Select(p => Math.Round(p.X, 6)).Distinct().Order().ToList();
