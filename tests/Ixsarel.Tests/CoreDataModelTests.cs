@@ -50,6 +50,7 @@ public class CoreDataModelTests
         { UnitDescriptor.Volts, 230, 230 },
         { UnitDescriptor.Pascals, 101325, 101325 },
         { UnitDescriptor.Dimensionless, 0.5, 0.5 },
+        { CoordinateReferenceInfo.Wgs84.HorizontalUnit, 180, Math.PI },
         { new UnitDescriptor { Symbol = "°F", Name = "Fahrenheit", ToSiFactor = 5.0 / 9, ToSiOffset = 273.15 - 32 * 5.0 / 9 }, 212, 373.15 },
     };
 

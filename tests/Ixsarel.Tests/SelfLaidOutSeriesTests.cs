@@ -504,6 +504,30 @@ public class SelfLaidOutSeriesTests
     }
 
     [Fact]
+    public void GpsTrack_Trail_EndsAtTheLiveDot()
+    {
+        var series = (GpsTrackSeries)Cases["GpsTrack"]().Series;
+        series.Config.LiveIndex = 1;
+        var r = Render(series);
+        var dot = r.Series.Single(c => Type(c) == "FillEllipse");
+        var trail = r.Series.Where(c => Type(c) == "DrawLine").Skip(6).SkipLast(1).ToList(); // after the grid, before the heading
+
+        var last = Assert.Single(trail);
+        Assert.Equal(Num(dot, "cx"), Num(last, "x2"), 6);
+        Assert.Equal(Num(dot, "cy"), Num(last, "y2"), 6);
+    }
+
+    [Fact]
+    public void OctaveBand_WithMinDbAboveMaxDb_StillDrawsEveryBar()
+    {
+        var r = Render(new OctaveBandAnalyzerSeries { Config = new OctaveBandConfig { MinDb = 10, BandLevels = [-20, 5, 20] } });
+        var heights = r.Series.Where(c => Type(c) == "FillRect").Skip(1).Select(c => Num(c, "height")).ToList();
+
+        Assert.Equal(3, heights.Count);
+        Assert.All(heights, h => Assert.InRange(h, 0, r.Plot.Height));
+    }
+
+    [Fact]
     public void NumericReadout_ValueText_IsCentredInThePng()
     {
         var r = Render(Cases["NumericReadout"]().Series);

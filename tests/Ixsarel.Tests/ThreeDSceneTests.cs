@@ -34,6 +34,7 @@ public class ThreeDSceneTests
         Assert.Equal(bg.BottomColor, V(quad, 7, 5, 3));
         var solid = BackgroundRenderer3D.GenerateGradientQuad(bg with { Style = BackgroundGradientStyle3D.Solid });
         Assert.All(Enumerable.Range(0, 6), v => Assert.Equal(bg.TopColor, V(solid, 7, v, 3)));
+        Assert.Equal(bg.TopColor, BackgroundRenderer3D.InterpolateColor(bg with { Style = BackgroundGradientStyle3D.Solid }, 0.5f));
         Assert.Equal(new Vector4(0.5f, 0, 0.5f, 1), BackgroundRenderer3D.InterpolateColor(bg, 0.5f));
         Assert.Equal(new Vector4(0.75f, 0, 0.25f, 1),
             BackgroundRenderer3D.InterpolateColor(bg with { Style = BackgroundGradientStyle3D.SkyHemisphere }, 0.5f));

@@ -154,6 +154,15 @@ public class ThreeDSeriesTests
         var payload = Assert.IsType<VolumeDataPayload>(list.Commands[3].Tag);
         Assert.Equal((4, 3, 2, 1024), (payload.Width, payload.Height, payload.Depth, payload.TransferFunction.Length));
         Assert.Equal(0.75f, payload.VoxelData[1 * 12 + 2 * 4 + 1]); // Z-major [z][y][x]
+
+        // A new config's range, palette and opacity reach the next payload.
+        var inferno = payload.TransferFunction[..4];
+        volume.Config = volume.Config with { MinValue = -5, MaxValue = 5, Palette = HeatmapPalette3D.Viridis, Opacity = 0.5f };
+        volume.OnDraw3D(list, Pass(0));
+        payload = Assert.IsType<VolumeDataPayload>(list.Commands[4].Tag);
+        Assert.Equal((-5.0, 5.0), (payload.MinValue, payload.MaxValue));
+        Assert.NotEqual(inferno[..3], payload.TransferFunction[..3]);
+        Assert.Equal(inferno[3] * 0.5f, payload.TransferFunction[3]);
     }
 
     [Fact]
@@ -192,5 +201,39 @@ public class ThreeDSeriesTests
         Assert.Equal(8, list.Commands[1].VertexCount); // 2 rows × 2 bins × top/bottom
         Assert.Equal((1f, 0f), (w[1], w[2]));            // newest row at z = 0, full height
         Assert.Equal((0.5f, 0.5f), (w[4 * 12 + 1], w[4 * 12 + 2])); // older row behind it
+
+        // Raising MaxRows, then lowering it, keeps the newest rows first.
+        float[] Heights(int rows)
+        {
+            var l = new RenderCommandList3D();
+            waterfall.OnDraw3D(l, Pass(0));
+            return Enumerable.Range(0, rows).Select(f => l.Commands[0].VertexData![f * 4 * 12 + 1]).ToArray();
+        }
+        waterfall.Config = waterfall.Config with { MaxRows = 3 };
+        waterfall.PushFrame([-30, -30]);
+        Assert.Equal([0.75f, 1f, 0.5f], Heights(3));
+        waterfall.Config = waterfall.Config with { MaxRows = 2 };
+        waterfall.PushFrame([-90, -90]);
+        Assert.Equal([0.25f, 0.75f], Heights(2));
+
+        // Raising the history, then lowering it, keeps the newest points in order.
+        float[] DrawLine()
+        {
+            var l = new RenderCommandList3D();
+            line.OnDraw3D(l, Pass(0));
+            return l.Commands[0].VertexData!;
+        }
+        line.Config = line.Config with { MaxHistory = 4 };
+        line.AddPoint(new Vector3(5, 0, 0));
+        v = DrawLine();
+        for (int ring = 0; ring < 4; ring++)
+            Assert.Equal(2f + ring, v[ring * 8 * 12], 4);
+        line.Config = line.Config with { MaxHistory = 2 };
+        line.AddPoint(new Vector3(6, 0, 0));
+        v = DrawLine();
+        Assert.Equal((5f, 6f), (v[0], v[8 * 12]));
+        // A repeated point still gives a finite tube.
+        line.AddPoint(new Vector3(6, 0, 0));
+        Assert.All(DrawLine().Take(2 * 8 * 12), f => Assert.True(float.IsFinite(f)));
     }
 }

@@ -55,14 +55,14 @@ public sealed record CoordinateReferenceInfo
 
     /// <summary>
     /// ToString gives "EPSG:4326 (WGS 84)". Coordinates are geographic, so the horizontal unit is
-    /// degrees while heights stay in metres.
+    /// degrees (radians in SI) while heights stay in metres.
     /// </summary>
     public static CoordinateReferenceInfo Wgs84 { get; } = new()
     {
         EpsgCode = 4326,
         Name = "WGS 84",
         IsGeographic = true,
-        HorizontalUnit = new UnitDescriptor { Symbol = "°", Name = "degrees", QuantityType = "Angle" },
+        HorizontalUnit = new UnitDescriptor { Symbol = "°", Name = "degrees", QuantityType = "Angle", ToSiFactor = System.Math.PI / 180.0 },
         VerticalUnit = UnitDescriptor.Meters
     };
 

@@ -83,7 +83,13 @@ public static class BackgroundRenderer3D
             t = t * t;
         }
 
-        // LinearGradient and Solid: linear interpolation
+        // Solid matches the quad, which takes the top colour at every corner
+        if (config.Style == BackgroundGradientStyle3D.Solid)
+        {
+            return config.TopColor;
+        }
+
+        // LinearGradient: linear interpolation
         return Vector4.Lerp(config.BottomColor, config.TopColor, t);
     }
     /// <summary>

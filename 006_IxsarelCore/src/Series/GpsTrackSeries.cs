@@ -126,11 +126,16 @@ public sealed class GpsTrackSeries : IRenderableSeries
         // Grid lines (3 vertical, 3 horizontal)
         DrawGrid(commands, sr, cfg);
 
-        // Breadcrumb trail — last MaxBreadcrumbs points (array ordered oldest→newest).
-        int trailStart = Math.Max(0, cfg.Track.Length - cfg.MaxBreadcrumbs);
+        int liveIdx = cfg.LiveIndex >= 0 && cfg.LiveIndex < cfg.Track.Length
+            ? cfg.LiveIndex
+            : cfg.Track.Length - 1;
+
+        // Breadcrumb trail — the MaxBreadcrumbs points up to the live one (array ordered
+        // oldest→newest), so the trail follows LiveIndex and ends at the dot.
+        int trailStart = Math.Max(0, liveIdx + 1 - cfg.MaxBreadcrumbs);
 
         // The segment from i to i + 1 is styled by the earlier point; N points give N - 1 lines.
-        for (int i = trailStart; i < cfg.Track.Length - 1; i++)
+        for (int i = trailStart; i < liveIdx; i++)
         {
             var prev = cfg.Track[i];
             var curr = cfg.Track[i + 1];
@@ -161,10 +166,6 @@ public sealed class GpsTrackSeries : IRenderableSeries
         }
 
         // Live dot at current position
-        int liveIdx = cfg.LiveIndex >= 0 && cfg.LiveIndex < cfg.Track.Length
-            ? cfg.LiveIndex
-            : cfg.Track.Length - 1;
-        // LiveIndex only moves the dot. The trail always runs to the last point.
         var livePt = cfg.Track[liveIdx];
         (double lx, double ly) = Project(livePt, sr, minLat, minLon, latRange, lonRange, cfg.Projection);
 

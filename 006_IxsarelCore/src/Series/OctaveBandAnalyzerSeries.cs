@@ -114,8 +114,9 @@ public sealed class OctaveBandAnalyzerSeries : IRenderableSeries
         for (int i = 0; i < bandCount; i++)
         {
             // Levels outside the range are pinned to the bottom or top, so a bar never grows below
-            // the baseline or above the rect.
-            double db = Math.Clamp(cfg.BandLevels[i], cfg.MinDb, cfg.MaxDb);
+            // the baseline or above the rect. The bounds are ordered, so an inverted range does
+            // not throw.
+            double db = Math.Clamp(cfg.BandLevels[i], Math.Min(cfg.MinDb, cfg.MaxDb), Math.Max(cfg.MinDb, cfg.MaxDb));
             // When MinDb equals MaxDb the range is zero and every bar gets zero height instead of
             // dividing by zero.
             double frac = dbRange != 0 ? (db - cfg.MinDb) / dbRange : 0;

@@ -90,15 +90,17 @@ public sealed class StreamingLineSeries3D : I3DRenderableSeries
         int cap = _config.MaxHistory;
         if (_points.Count < cap)
         {
-            _points.Add(point);
+            _points.Insert(_head, point);
         }
         else
         {
             _points[_head] = point;
         }
         // The head always points at the slot the next point overwrites, which is also the oldest
-        // point once the buffer is full. A MaxHistory of zero makes this modulo throw.
-        _head = (_head + 1) % cap;
+        // point once the buffer is full. Inserting at the head keeps that order when MaxHistory
+        // grows, and wrapping at the stored count matches the ring lookup when it shrinks. A
+        // MaxHistory of zero on an empty buffer makes this modulo throw.
+        _head = (_head + 1) % Math.Max(cap, _points.Count);
         _dirty = true;
     }
 
@@ -134,20 +136,20 @@ public sealed class StreamingLineSeries3D : I3DRenderableSeries
             int cap = _config.MaxHistory;
             if (_points.Count < cap)
             {
-                _points.Add(pt);
+                _points.Insert(_head, pt);
             }
             else
             {
                 _points[_head] = pt;
             }
-            _head = (_head + 1) % cap;
+            _head = (_head + 1) % Math.Max(cap, _points.Count);
             _dirty = true;
         }
 
         if (!IsVisible) return;
 
         // PointCount caps at MaxHistory, so a MaxHistory lowered below the stored count shows
-        // fewer points while the head keeps its old modulus.
+        // only the newest points.
         int count = PointCount;
         // A tube needs at least one segment; with fewer than two points nothing is drawn and the
         // dirty flag stays set.
@@ -211,6 +213,7 @@ public sealed class StreamingLineSeries3D : I3DRenderableSeries
         // Build rings around each point
         int vi = 0;
         float angleStep = (2f * MathF.PI) / sides;
+        Vector3 lastTangent = Vector3.UnitX;
 
         for (int p = 0; p < pointCount; p++)
         {
@@ -225,8 +228,7 @@ public sealed class StreamingLineSeries3D : I3DRenderableSeries
             if (p == 0 && pointCount > 1)
             {
                 int nextIdx = (_head - pointCount + 1 + _points.Count * 2) % _points.Count;
-                // End points use one-sided differences and inner points a central difference; two
-                // equal consecutive points make Normalize yield NaN here.
+                // End points use one-sided differences and inner points a central difference.
                 tangent = Vector3.Normalize(_points[nextIdx] - center);
             }
             else if (p == pointCount - 1 && pointCount > 1)
@@ -244,6 +246,11 @@ public sealed class StreamingLineSeries3D : I3DRenderableSeries
             {
                 tangent = Vector3.UnitX;
             }
+            // Equal points give a zero difference, which normalizes to NaN; the ring then keeps
+            // the previous ring's direction.
+            if (float.IsNaN(tangent.X))
+                tangent = lastTangent;
+            lastTangent = tangent;
 
             // Build a local coordinate frame
             Vector3 up = s_worldUp;

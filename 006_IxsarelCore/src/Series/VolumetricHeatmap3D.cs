@@ -30,6 +30,12 @@ public sealed class VolumeDataPayload
 
     /// <summary>Render resolution scale (0.1–1.0). 0.5 = half resolution.</summary>
     public required float RenderScale { get; init; }
+
+    /// <summary>Intensity mapped to the first transfer function entry.</summary>
+    public required double MinValue { get; init; }
+
+    /// <summary>Intensity mapped to the last transfer function entry.</summary>
+    public required double MaxValue { get; init; }
 }
 
 /// <summary>
@@ -48,10 +54,14 @@ public sealed class VolumetricHeatmapSeries3D : I3DRenderableSeries
     public VolumetricHeatmapConfig3D Config
     {
         get => _config;
-        // Replacing the config marks the series dirty, but a transfer function already built keeps
-        // its old palette and opacity, because EnsureTransferFunction returns early once one
-        // exists.
-        set { _config = value; _dirty = true; }
+        // Replacing the config marks the series dirty and drops a transfer function built from the
+        // old palette and opacity; one the user set is kept.
+        set
+        {
+            _config = value;
+            if (!_customTransferFunction) _transferFunction = null;
+            _dirty = true;
+        }
     }
 
     // Voxel data: flat Z-major array [z * height * width + y * width + x].
@@ -64,6 +74,7 @@ public sealed class VolumetricHeatmapSeries3D : I3DRenderableSeries
     private bool _dirty = true;
 
     private float[]? _transferFunction; // 256 * 4 = 1024 floats
+    private bool _customTransferFunction;
 
     // Quad cache (compute shader renders into this quad).
     private float[]? _quadVertexCache;
@@ -94,7 +105,7 @@ public sealed class VolumetricHeatmapSeries3D : I3DRenderableSeries
         get => _transferFunction;
         // Setting null makes the next draw build one from the palette, and so does an array
         // shorter than 1024 floats.
-        set { _transferFunction = value; _dirty = true; }
+        set { _transferFunction = value; _customTransferFunction = value is not null; _dirty = true; }
     }
 
     /// <summary>
@@ -198,7 +209,9 @@ public sealed class VolumetricHeatmapSeries3D : I3DRenderableSeries
             Depth = _depth,
             TransferFunction = _transferFunction!,
             MaxSteps = _config.MaxSteps,
-            RenderScale = _config.RenderScale
+            RenderScale = _config.RenderScale,
+            MinValue = _config.MinValue,
+            MaxValue = _config.MaxValue
         };
 
         commands.Add(new RenderCommand3D

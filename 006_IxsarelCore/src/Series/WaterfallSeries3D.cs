@@ -59,22 +59,23 @@ public sealed class WaterfallSeries3D : I3DRenderableSeries
     public void PushFrame(double[] magnitudes)
     {
         ArgumentNullException.ThrowIfNull(magnitudes);
-        // MaxRows must be positive; zero makes the modulo below throw.
+        // MaxRows must be positive; zero throws below while no row is stored.
         var max = _config.MaxRows;
 
         if (_rows.Count < max)
         {
-            // Until the list is full, _head equals the count, so appending lands at the head slot.
-            _rows.Add((double[])magnitudes.Clone());
+            // Until the list first fills, _head equals the count, so this appends; after MaxRows
+            // grows, inserting at the head keeps the ring order.
+            _rows.Insert(_head, (double[])magnitudes.Clone());
         }
         else
         {
             // Overwrite the oldest slot (ring buffer wrap-around).
             _rows[_head] = (double[])magnitudes.Clone();
         }
-        // If MaxRows shrinks below _rows.Count, _head wraps early and only the slots below the new
-        // max get overwritten.
-        _head = (_head + 1) % max;
+        // If MaxRows shrinks below _rows.Count, _head still wraps at the stored count, as the row
+        // lookup in RebuildMesh does.
+        _head = (_head + 1) % Math.Max(max, _rows.Count);
         _dirty = true;
     }
 
