@@ -528,6 +528,41 @@ public class SelfLaidOutSeriesTests
     }
 
     [Fact]
+    public void Oscilloscope_CursorReadouts_AreInVoltsAndSeconds()
+    {
+        var r = Render(new OscilloscopeSeries
+        {
+            Config = new OscilloscopeConfig
+            {
+                Channels = [new OscilloscopeChannel { Label = "CH1", VoltsPerDiv = 0.5, Samples = [0, 1] }],
+                Cursors =
+                [
+                    new ScopeCursor { Position = 0.25, IsHorizontal = true }, new ScopeCursor { Position = 0.75, IsHorizontal = true },
+                    new ScopeCursor { Position = 0.2 }, new ScopeCursor { Position = 0.6 },
+                ]
+            }
+        });
+        var texts = r.Series.Where(c => Type(c) == "DrawText").Select(c => Str(c, "text")).ToList();
+
+        Assert.Contains("ΔV: 2.000", texts); // half the screen: 4 of 8 divisions at 0.5 V/div
+        Assert.Contains("Δt: 0.004", texts); // 0.4 of 10 divisions at 1 ms/div
+    }
+
+    [Fact]
+    public void RadarSweep_WarningSector_ShadesItsBearingSpan()
+    {
+        var r = Render(Cases["RadarSweep"]().Series); // sector 90..135, translucent red
+        double radius = Math.Min(r.Plot.Width, r.Plot.Height) / 2 - 10;
+        SKColor At(double bearing)
+        {
+            var (x, y) = RadarSweepSeries.PolarToScreen(bearing, 0.8, r.Plot.X + r.Plot.Width / 2, r.Plot.Y + r.Plot.Height / 2, radius);
+            return r.Png.GetPixel((int)x, (int)y);
+        }
+
+        Assert.True(At(112.5).Red > At(292.5).Red + 20, $"{At(112.5)} inside the sector, {At(292.5)} opposite it");
+    }
+
+    [Fact]
     public void NumericReadout_ValueText_IsCentredInThePng()
     {
         var r = Render(Cases["NumericReadout"]().Series);

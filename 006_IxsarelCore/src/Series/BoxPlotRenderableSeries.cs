@@ -92,8 +92,10 @@ public sealed class BoxPlotRenderableSeries : IRenderableSeries
         }
 
         // Pre-computed mode needs all six arrays. With only XPositions and Minimums set, the loop
-        // below falls back to RawData when it is present, and otherwise every box is skipped.
+        // below falls back to RawData when it is present, one box per category, and otherwise
+        // every box is skipped.
         bool hasSummaries = isPreComputed && Q1Values != null && Medians != null && Q3Values != null && Maximums != null;
+        if (!hasSummaries && RawData != null) count = RawData.Length;
 
         for (int i = 0; i < count; i++)
         {
@@ -111,8 +113,8 @@ public sealed class BoxPlotRenderableSeries : IRenderableSeries
             }
             else if (RawData != null)
             {
-                // In category mode each box sits at its category index, so category i spans data X
-                // from i to i + 1.
+                // In category mode box i is centred on data X = i, as a pre-computed box is on its
+                // XPosition; the surface ranges the axis half a unit beyond the outer boxes.
                 x = i;
                 (min, q1, median, q3, max, outliers) = ComputeQuartiles(RawData[i]);
             }

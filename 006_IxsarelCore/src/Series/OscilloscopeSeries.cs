@@ -243,8 +243,8 @@ public sealed class OscilloscopeSeries : IRenderableSeries
 
         // Trigger slope indicator (small arrow at left)
         double arrowX = sr.X + 8;
-        // The marker is a vertical stroke 12 px long, centred on the trigger level. The slope only
-        // changes which endpoint is given first.
+        // The marker is a vertical stroke 12 px long, centred on the trigger level, with its
+        // arrowhead at the top for a rising slope and at the bottom for a falling one.
         double arrowSize = 6;
         Vec2 p1, p2;
         if (trig.Slope == TriggerSlope.Rising)
@@ -258,8 +258,7 @@ public sealed class OscilloscopeSeries : IRenderableSeries
             p2 = new Vec2(arrowX, triggerY - arrowSize);
         }
 
-        // The endpoints are passed in swapped order. That produces the same segment, so rising and
-        // falling markers look the same unless the renderer uses line direction.
+        // The endpoints are passed in swapped order, so the stroke runs towards p1, the tip.
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.DrawLine,
@@ -268,6 +267,9 @@ public sealed class OscilloscopeSeries : IRenderableSeries
             StrokeColor = cfg.TriggerColor,
             StrokeThickness = 1.5
         });
+        double back = Math.Sign(p2.Y - p1.Y) * 3;
+        foreach (double side in new[] { -3.0, 3.0 })
+            commands.Add(new RenderCommand { Type = RenderCommandType.DrawLine, P1 = p1, P2 = new Vec2(arrowX + side, p1.Y + back), StrokeColor = cfg.TriggerColor, StrokeThickness = 1.5 });
     }
 
     private static void DrawChannel(RenderCommandList commands, Rect sr, OscilloscopeConfig cfg, OscilloscopeChannel ch)
@@ -387,11 +389,12 @@ public sealed class OscilloscopeSeries : IRenderableSeries
 
         // Voltage delta display between two horizontal cursors
         var xCursors = cfg.Cursors.Where(c => c.IsHorizontal).ToArray();
-        // Only the first two horizontal cursors are compared. The delta is the raw difference of
-        // their 0–1 positions, not scaled by volts per division.
+        // Only the first two horizontal cursors are compared. The difference of their 0–1
+        // positions spans VerticalDivs divisions of the trigger source channel's volts per division.
         if (xCursors.Length >= 2)
         {
-            double dt = Math.Abs(xCursors[1].Position - xCursors[0].Position);
+            double dt = Math.Abs(xCursors[1].Position - xCursors[0].Position)
+                * cfg.VerticalDivs * (cfg.Channels.ElementAtOrDefault(cfg.Trigger.SourceChannel)?.VoltsPerDiv ?? 1.0);
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.DrawText,
@@ -405,9 +408,8 @@ public sealed class OscilloscopeSeries : IRenderableSeries
         var yCursors = cfg.Cursors.Where(c => !c.IsHorizontal).ToArray();
         if (yCursors.Length >= 2)
         {
-            // Likewise, this is the difference of the first two vertical cursor fractions, not
-            // converted with the time base.
-            double dt = Math.Abs(yCursors[1].Position - yCursors[0].Position);
+            // Likewise, the first two vertical cursor fractions are converted with the time base.
+            double dt = Math.Abs(yCursors[1].Position - yCursors[0].Position) * cfg.HorizontalDivs * cfg.TimePerDiv;
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.DrawText,

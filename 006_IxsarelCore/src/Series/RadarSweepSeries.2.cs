@@ -53,19 +53,22 @@ public sealed class RadarSweepSeries : IRenderableSeries
         // Warning sectors
         foreach (var ws in cfg.WarningSectors)
         {
-            // Each warning sector is drawn only as a chord between its two edge points on the rim,
-            // not as a filled wedge.
-            double a1 = (ws.StartBearingDeg - 90.0) * Math.PI / 180.0;
-            double a2 = (ws.EndBearingDeg - 90.0) * Math.PI / 180.0;
-            var p1 = new Vec2(cx + radius * Math.Cos(a1), cy + radius * Math.Sin(a1));
-            var p2 = new Vec2(cx + radius * Math.Cos(a2), cy + radius * Math.Sin(a2));
+            // Each warning sector is a filled wedge from the centre, its rim running clockwise from
+            // the start bearing to the end bearing in 32 steps.
+            double span = ((ws.EndBearingDeg - ws.StartBearingDeg) % 360.0 + 360.0) % 360.0;
+            var wedge = new Vec2[34];
+            wedge[0] = new Vec2(cx, cy);
+            for (int k = 0; k <= 32; k++)
+            {
+                var (wx, wy) = PolarToScreen(ws.StartBearingDeg + span * k / 32, 1.0, cx, cy, radius);
+                wedge[k + 1] = new Vec2(wx, wy);
+            }
             commands.Add(new RenderCommand
             {
-                Type = RenderCommandType.DrawLine,
-                P1 = p1,
-                P2 = p2,
-                StrokeColor = ws.Color,
-                StrokeThickness = 2.0
+                Type = RenderCommandType.FillPolygon,
+                Points = wedge,
+                PointCount = wedge.Length,
+                FillColor = ws.Color
             });
         }
 
