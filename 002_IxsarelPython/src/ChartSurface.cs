@@ -186,12 +186,10 @@ public sealed class ChartSurface : IDisposable
     {
         // Quality 100 is passed for PNG so the call matches the JPEG path; the format, not this
         // value, decides compression.
-        var data = EncodeImage(width, height, SKEncodedImageFormat.Png, 100);
+        // Disposed on every path, including when File.Create or SaveTo throws.
+        using var data = EncodeImage(width, height, SKEncodedImageFormat.Png, 100);
         using var stream = File.Create(filePath);
         data.SaveTo(stream);
-        // Disposed only after SaveTo succeeds; if File.Create or SaveTo throws, the encoded data
-        // is not disposed here.
-        data.Dispose();
     }
 
     /// <summary>
@@ -209,10 +207,9 @@ public sealed class ChartSurface : IDisposable
     /// </summary>
     public void RenderToJpeg(string filePath, int quality = 90, int width = 0, int height = 0)
     {
-        var data = EncodeImage(width, height, SKEncodedImageFormat.Jpeg, quality);
+        using var data = EncodeImage(width, height, SKEncodedImageFormat.Jpeg, quality);
         using var stream = File.Create(filePath);
         data.SaveTo(stream);
-        data.Dispose();
     }
 
     /// <summary>

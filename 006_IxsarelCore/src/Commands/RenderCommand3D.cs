@@ -90,9 +90,9 @@ public sealed class RenderCommandList3D
     /// <summary>Resets count and zeros the backing buffer, releasing object references.</summary>
     public void ClearAndRelease()
     {
-        // Only the first _count slots are zeroed; slots beyond it from earlier, larger frames are
-        // left as they are.
-        Array.Clear(_buffer, 0, _count);
+        // The whole buffer is zeroed, so slots left from an earlier Clear or a larger frame are
+        // released too.
+        Array.Clear(_buffer);
         _count = 0;
     }
 }

@@ -39,9 +39,9 @@ public sealed class ColorScaleBar3D
         // Gradient bar (top = max, bottom = min)
         for (int i = 0; i < GradientSteps; i++)
         {
-            // With GradientSteps of 1 this divides by zero, giving NaN before the clamp; from 2 up
-            // the first band is the top color and the last the bottom color.
-            double fraction = 1.0 - (double)i / (GradientSteps - 1);
+            // A single band takes the top color; from 2 up the first band is the top color and the
+            // last the bottom color.
+            double fraction = GradientSteps > 1 ? 1.0 - (double)i / (GradientSteps - 1) : 1.0;
             ChartColor c = SurfaceMesh3DBuilder.PaletteColor3D(palette, Math.Clamp(fraction, 0, 1));
             double y = barY + i * stepH;
 

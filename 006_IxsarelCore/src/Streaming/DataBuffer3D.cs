@@ -41,10 +41,12 @@ public sealed class DataBuffer3D
     /// hold the same slot.
     /// </summary>
     private volatile int _writeSlot;          // slot the producer writes into
-    private volatile int _readySlot;          // slot ready for next consumer
+    private volatile int _readySlot;          // slot ready for next consumer, plus kNewData once published
     private volatile int _readSlot;           // slot currently held by consumer
 
-    private volatile bool _hasNewData;        // signal that producer has published new data
+    // Carried in _readySlot, so the signal that the producer has published new data moves with
+    // the slot in the same exchange and is never set or cleared apart from it.
+    private const int kNewData = 4;
 
     // ── Constructor ───────────────────────────────────────────────────────
 
@@ -82,7 +84,7 @@ public sealed class DataBuffer3D
     /// <c>true</c> when the producer has published data that the consumer hasn't
     /// seen yet. Checked by the render thread before reading.
     /// </summary>
-    public bool HasNewData => _hasNewData;
+    public bool HasNewData => (_readySlot & kNewData) != 0;
 
     // ── Producer API (data thread) ────────────────────────────────────────
 
@@ -107,12 +109,9 @@ public sealed class DataBuffer3D
         // ready slot.
         _lengths[_writeSlot] = count;
 
-        // Swap write and ready pointers — producer takes over the old ready slot.
-        _writeSlot = Interlocked.Exchange(ref _readySlot, _writeSlot);
-
-        // The flag is set only after the swap; a reader that sees it then finds the new slot in
-        // _readySlot.
-        _hasNewData = true;
+        // Swap write and ready pointers — producer takes over the old ready slot, and the new
+        // ready slot carries the new-data flag.
+        _writeSlot = Interlocked.Exchange(ref _readySlot, _writeSlot | kNewData) & ~kNewData;
     }
 
     // ── Consumer API (render thread) ──────────────────────────────────────
@@ -134,7 +133,7 @@ public sealed class DataBuffer3D
     {
         // Without new data the read slot stays where it is, so a repeated call never hands back an
         // older frame.
-        if (!_hasNewData)
+        if (!HasNewData)
         {
             // No new data — hand out an empty span (no swap).
             data = ReadOnlySpan<Vector3>.Empty;
@@ -142,12 +141,10 @@ public sealed class DataBuffer3D
             return false;
         }
 
-        // Swap ready + read slots — consumer takes the freshest data.
-        _readSlot = Interlocked.Exchange(ref _readySlot, _readSlot);
-
+        // Swap ready + read slots — consumer takes the freshest data and leaves the flag clear.
         // If the producer publishes several times between reads, only the newest frame is returned
         // and the earlier ones are overwritten.
-        _hasNewData = false;
+        _readSlot = Interlocked.Exchange(ref _readySlot, _readSlot) & ~kNewData;
 
         count = _lengths[_readSlot];
         data  = _slots[_readSlot].AsSpan(0, count);
