@@ -131,19 +131,8 @@ public sealed class StreamingLineSeries3D : I3DRenderableSeries
         // Drain incoming queue into circular buffer
         while (_incoming.TryDequeue(out var pt))
         {
-            // This is the same insertion as AddPoint, repeated inline; the two copies must stay in
-            // step or the buffer order will differ between the two paths.
-            int cap = _config.MaxHistory;
-            if (_points.Count < cap)
-            {
-                _points.Insert(_head, pt);
-            }
-            else
-            {
-                _points[_head] = pt;
-            }
-            _head = (_head + 1) % Math.Max(cap, _points.Count);
-            _dirty = true;
+            // Queued points take the same insertion as AddPoint, so both paths keep one order.
+            AddPoint(pt);
         }
 
         if (!IsVisible) return;
