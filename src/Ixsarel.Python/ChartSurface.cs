@@ -1138,10 +1138,10 @@ public sealed class ChartSurface : IDisposable
                 {
                     // Horizontal line: extend across visible X range at Y1 data value
                     double yVal = ann.Y1;
-                    var xRange2 = axisRanges.GetValueOrDefault(ann.XAxisId, (0, 1));
-                    var yRange2 = axisRanges.GetValueOrDefault(ann.YAxisId, (0, 1));
-                    var p1 = DataToPixel(xRange2.Item1, yVal, rect, xRange2.Item1, xRange2.Item2, yRange2.Item1, yRange2.Item2);
-                    var p2 = DataToPixel(xRange2.Item2, yVal, rect, xRange2.Item1, xRange2.Item2, yRange2.Item1, yRange2.Item2);
+                    var xRange = axisRanges.GetValueOrDefault(ann.XAxisId, (0, 1));
+                    var yRange = axisRanges.GetValueOrDefault(ann.YAxisId, (0, 1));
+                    var p1 = DataToPixel(xRange.Item1, yVal, rect, xRange.Item1, xRange.Item2, yRange.Item1, yRange.Item2);
+                    var p2 = DataToPixel(xRange.Item2, yVal, rect, xRange.Item1, xRange.Item2, yRange.Item1, yRange.Item2);
                     commands.Add(new RenderCommand
                     {
                         Type = RenderCommandType.DrawLine,
@@ -1169,10 +1169,10 @@ public sealed class ChartSurface : IDisposable
                 {
                     // Vertical line: extend down visible Y range at X1 data value
                     double xVal = ann.X1;
-                    var xRange2 = axisRanges.GetValueOrDefault(ann.XAxisId, (0, 1));
-                    var yRange2 = axisRanges.GetValueOrDefault(ann.YAxisId, (0, 1));
-                    var p1 = DataToPixel(xVal, yRange2.Item2, rect, xRange2.Item1, xRange2.Item2, yRange2.Item1, yRange2.Item2);
-                    var p2 = DataToPixel(xVal, yRange2.Item1, rect, xRange2.Item1, xRange2.Item2, yRange2.Item1, yRange2.Item2);
+                    var xRange = axisRanges.GetValueOrDefault(ann.XAxisId, (0, 1));
+                    var yRange = axisRanges.GetValueOrDefault(ann.YAxisId, (0, 1));
+                    var p1 = DataToPixel(xVal, yRange.Item2, rect, xRange.Item1, xRange.Item2, yRange.Item1, yRange.Item2);
+                    var p2 = DataToPixel(xVal, yRange.Item1, rect, xRange.Item1, xRange.Item2, yRange.Item1, yRange.Item2);
                     commands.Add(new RenderCommand
                     {
                         Type = RenderCommandType.DrawLine,
@@ -1214,7 +1214,7 @@ public sealed class ChartSurface : IDisposable
                     double width = Math.Abs(px2 - px1), height = Math.Abs(py2 - py1);
                     // Corners may come in any order; min and abs give a rectangle with positive
                     // size.
-                    var rect2 = new Rect(left, top, width, height);
+                    var boxRect = new Rect(left, top, width, height);
 
                     // Filled background
                     if (fillColor.A > 0)
@@ -1222,7 +1222,7 @@ public sealed class ChartSurface : IDisposable
                         commands.Add(new RenderCommand
                         {
                             Type = RenderCommandType.FillRect,
-                            Bounds = rect2,
+                            Bounds = boxRect,
                             FillColor = fillColor,
                         });
                     }
@@ -1230,7 +1230,7 @@ public sealed class ChartSurface : IDisposable
                     commands.Add(new RenderCommand
                     {
                         Type = RenderCommandType.DrawRect,
-                        Bounds = rect2,
+                        Bounds = boxRect,
                         StrokeColor = strokeColor,
                         StrokeThickness = ann.StrokeThickness,
                         DashStyle = ann.DashStyle,
@@ -1254,10 +1254,10 @@ public sealed class ChartSurface : IDisposable
                 case "event_marker":
                 {
                     // X1 is the event X data value — draw a vertical marker line at that position
-                    var xRange2 = axisRanges.GetValueOrDefault(ann.XAxisId, (0, 1));
-                    var yRange2 = axisRanges.GetValueOrDefault(ann.YAxisId, (0, 1));
-                    var p1 = DataToPixel(ann.X1, yRange2.Item2, rect, xRange2.Item1, xRange2.Item2, yRange2.Item1, yRange2.Item2);
-                    var p2 = DataToPixel(ann.X1, yRange2.Item1, rect, xRange2.Item1, xRange2.Item2, yRange2.Item1, yRange2.Item2);
+                    var xRange = axisRanges.GetValueOrDefault(ann.XAxisId, (0, 1));
+                    var yRange = axisRanges.GetValueOrDefault(ann.YAxisId, (0, 1));
+                    var p1 = DataToPixel(ann.X1, yRange.Item2, rect, xRange.Item1, xRange.Item2, yRange.Item1, yRange.Item2);
+                    var p2 = DataToPixel(ann.X1, yRange.Item1, rect, xRange.Item1, xRange.Item2, yRange.Item1, yRange.Item2);
                     commands.Add(new RenderCommand
                     {
                         Type = RenderCommandType.DrawLine,
