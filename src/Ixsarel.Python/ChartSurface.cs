@@ -335,30 +335,30 @@ public sealed class ChartSurface : IDisposable
         }
 
         using var ms = new MemoryStream();
-        using var w2 = new System.Text.Json.Utf8JsonWriter(ms);
+        using var writer = new System.Text.Json.Utf8JsonWriter(ms);
 
-        w2.WriteStartObject();
+        writer.WriteStartObject();
 
-        w2.WriteStartObject("axes");
+        writer.WriteStartObject("axes");
         foreach (var axis in effectiveAxes)
         {
             var range = axis.VisibleRange;
             // Axes without a valid range are left out of the JSON entirely instead of being
             // written with placeholder values.
             if (!range.IsValid) continue;
-            w2.WriteStartObject(axis.Id);
-            w2.WriteNumber("min", range.Min);
-            w2.WriteNumber("max", range.Max);
+            writer.WriteStartObject(axis.Id);
+            writer.WriteNumber("min", range.Min);
+            writer.WriteNumber("max", range.Max);
             bool isHorizontal = axis.Alignment == AxisAlignment.Top || axis.Alignment == AxisAlignment.Bottom;
-            w2.WriteBoolean("horizontal", isHorizontal);
-            w2.WriteEndObject();
+            writer.WriteBoolean("horizontal", isHorizontal);
+            writer.WriteEndObject();
         }
-        w2.WriteEndObject();
+        writer.WriteEndObject();
 
-        w2.WriteNumber("chartWidth", w);
-        w2.WriteNumber("chartHeight", h);
+        writer.WriteNumber("chartWidth", w);
+        writer.WriteNumber("chartHeight", h);
 
-        w2.WriteStartArray("series");
+        writer.WriteStartArray("series");
 
         // si counts every series, including ones skipped below, so labels and the "Series N"
         // fallback stay tied to the original position.
@@ -367,16 +367,16 @@ public sealed class ChartSurface : IDisposable
             var rs = _series[si];
             if (rs.DataSeries is not { } ds) continue;
 
-            w2.WriteStartObject();
+            writer.WriteStartObject();
             // Falls back to a 1-based name when too few labels were given: the series at index 2
             // becomes "Series 3".
-            w2.WriteString("name", si < SeriesLabels.Count ? SeriesLabels[si] : $"Series {si + 1}");
-            w2.WriteString("color", TooltipColor(rs));
-            w2.WriteString("type", TooltipType(rs));
-            w2.WriteString("xAxisId", rs.XAxisId ?? "DefaultXAxis");
-            w2.WriteString("yAxisId", rs.YAxisId ?? "DefaultYAxis");
+            writer.WriteString("name", si < SeriesLabels.Count ? SeriesLabels[si] : $"Series {si + 1}");
+            writer.WriteString("color", TooltipColor(rs));
+            writer.WriteString("type", TooltipType(rs));
+            writer.WriteString("xAxisId", rs.XAxisId ?? "DefaultXAxis");
+            writer.WriteString("yAxisId", rs.YAxisId ?? "DefaultYAxis");
 
-            w2.WriteStartArray("points");
+            writer.WriteStartArray("points");
 
             // OHLC data is written with o/h/l/c keys instead of y, so the web side must check
             // which keys a point has.
@@ -386,13 +386,13 @@ public sealed class ChartSurface : IDisposable
                 var hArr = ohlc.HighValues; var lArr = ohlc.LowValues; var cArr = ohlc.CloseValues;
                 for (int i = 0; i < ohlc.Count; i++)
                 {
-                    w2.WriteStartObject();
-                    w2.WriteNumber("x", xArr[i]);
-                    w2.WriteNumber("o", oArr[i]);
-                    w2.WriteNumber("h", hArr[i]);
-                    w2.WriteNumber("l", lArr[i]);
-                    w2.WriteNumber("c", cArr[i]);
-                    w2.WriteEndObject();
+                    writer.WriteStartObject();
+                    writer.WriteNumber("x", xArr[i]);
+                    writer.WriteNumber("o", oArr[i]);
+                    writer.WriteNumber("h", hArr[i]);
+                    writer.WriteNumber("l", lArr[i]);
+                    writer.WriteNumber("c", cArr[i]);
+                    writer.WriteEndObject();
                 }
             }
             else
@@ -400,20 +400,20 @@ public sealed class ChartSurface : IDisposable
                 var xArr = ds.XValues; var yArr = ds.YValues;
                 for (int i = 0; i < ds.Count; i++)
                 {
-                    w2.WriteStartObject();
-                    w2.WriteNumber("x", xArr[i]);
-                    w2.WriteNumber("y", yArr[i]);
-                    w2.WriteEndObject();
+                    writer.WriteStartObject();
+                    writer.WriteNumber("x", xArr[i]);
+                    writer.WriteNumber("y", yArr[i]);
+                    writer.WriteEndObject();
                 }
             }
 
-            w2.WriteEndArray();
-            w2.WriteEndObject();
+            writer.WriteEndArray();
+            writer.WriteEndObject();
         }
 
-        w2.WriteEndArray();
-        w2.WriteEndObject();
-        w2.Flush();
+        writer.WriteEndArray();
+        writer.WriteEndObject();
+        writer.Flush();
 
         // The writer is flushed first so every buffered byte reaches the stream before it is read
         // back.
