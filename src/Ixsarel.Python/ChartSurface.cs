@@ -737,20 +737,20 @@ public sealed class ChartSurface : IDisposable
                     }
                 }
             }
-            else if (rs is RadarChartSeries rs2)
+            else if (rs is RadarChartSeries radar)
             {
                 // Radar chart: use max radius as Y range, number of axes as X range
-                double maxRadius = rs2.MaxValue;
+                double maxRadius = radar.MaxValue;
                 // Every dataset value is measured by its size, so negative values widen the radius
                 // too; MaxValue sets the lowest radius allowed.
-                foreach (var (data, _, _, _) in rs2.Datasets)
+                foreach (var (data, _, _, _) in radar.Datasets)
                 {
                     foreach (var v in data) maxRadius = Math.Max(maxRadius, Math.Abs(v));
                 }
                 // A radius of zero would give an empty range, so 1 is used instead.
                 if (maxRadius <= 0) maxRadius = 1;
                 // The X range is the number of spokes, taken from the first dataset only.
-                int nAxes = rs2.Datasets.Count > 0 ? rs2.Datasets[0].Item1.Length : 1;
+                int nAxes = radar.Datasets.Count > 0 ? radar.Datasets[0].Item1.Length : 1;
                 MergeRange(xId, new DoubleRange(0, nAxes));
                 MergeRange(yId, new DoubleRange(0, maxRadius));
             }
@@ -760,10 +760,10 @@ public sealed class ChartSurface : IDisposable
                 double maxR = 1;
                 // The radius is the largest absolute Y value, so -8..5 gives 0..8; the angle axis
                 // is fixed at 0..360 degrees.
-                var xs = pl.DataSeries;
-                if (xs != null)
+                var polarData = pl.DataSeries;
+                if (polarData != null)
                 {
-                    var yRange = xs.YRange;
+                    var yRange = polarData.YRange;
                     if (yRange.IsValid)
                         maxR = Math.Max(Math.Abs(yRange.Max), Math.Abs(yRange.Min));
                 }
@@ -838,19 +838,19 @@ public sealed class ChartSurface : IDisposable
                 MergeRange(xId, new DoubleRange(Math.Min(up.XRange.Min, lo.XRange.Min), Math.Max(up.XRange.Max, lo.XRange.Max)));
                 MergeRange(yId, new DoubleRange(Math.Min(up.YRange.Min, lo.YRange.Min), Math.Max(up.YRange.Max, lo.YRange.Max)));
             }
-            else if (rs.DataSeries is { } ds2)
+            else if (rs.DataSeries is { } dataSeries)
             {
                 // A single-point series has no valid range, so it gets half a unit of padding on
                 // each side.
-                if (ds2.XRange is { IsValid: true } xr2)
-                    MergeRange(xId, rs is FastCandlestickRenderableSeries ? HalfPitch(xr2, ds2.Count) : xr2);
-                else if (ds2.Count == 1)
-                    MergeRange(xId, new DoubleRange(ds2.XRange.Min - 0.5, ds2.XRange.Max + 0.5));
+                if (dataSeries.XRange is { IsValid: true } xr)
+                    MergeRange(xId, rs is FastCandlestickRenderableSeries ? HalfPitch(xr, dataSeries.Count) : xr);
+                else if (dataSeries.Count == 1)
+                    MergeRange(xId, new DoubleRange(dataSeries.XRange.Min - 0.5, dataSeries.XRange.Max + 0.5));
 
-                if (ds2.YRange is { IsValid: true } yr2)
-                    MergeRange(yId, ds2.YRange);
-                else if (ds2.Count == 1)
-                    MergeRange(yId, new DoubleRange(ds2.YRange.Min - 0.5, ds2.YRange.Max + 0.5));
+                if (dataSeries.YRange is { IsValid: true } yr)
+                    MergeRange(yId, dataSeries.YRange);
+                else if (dataSeries.Count == 1)
+                    MergeRange(yId, new DoubleRange(dataSeries.YRange.Min - 0.5, dataSeries.YRange.Max + 0.5));
             }
         }
 
