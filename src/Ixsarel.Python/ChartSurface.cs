@@ -484,8 +484,7 @@ public sealed class ChartSurface : IDisposable
         _renderer.Render(commands, canvas);
 
         using var image = skSurface.Snapshot();
-        var data = image.Encode(format, quality);
-        return data;
+        return image.Encode(format, quality);
     }
 
     /// <summary>
