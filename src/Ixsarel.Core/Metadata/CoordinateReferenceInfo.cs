@@ -1,8 +1,8 @@
 namespace Ixsarel.Core.Metadata;
 
 /// <summary>
-/// Immutable description of a <see href="https://epsg.io/">EPSG</see> coordinat reference system (CRS).
-/// Used for geospatial rendering groundwork and coordinat transformation.
+/// Immutable description of a <see href="https://epsg.io/">EPSG</see> coordinate reference system (CRS).
+/// Used for geospatial rendering groundwork and coordinate transformation.
 /// </summary>
 public sealed record CoordinateReferenceInfo
 {
@@ -13,7 +13,7 @@ public sealed record CoordinateReferenceInfo
     public int EpsgCode { get; init; }
 
     /// <summary>
-    /// Human-readable name of the coordinat reference system.
+    /// Human-readable name of the coordinate reference system.
     /// </summary>
     public string Name { get; init; } = string.Empty;
 

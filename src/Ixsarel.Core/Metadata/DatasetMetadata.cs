@@ -21,7 +21,7 @@ public sealed record DatasetMetadata
     public string Description { get; init; } = string.Empty;
 
     /// <summary>
-    /// All chanels (series) in this dataset. Each chanel describes one column of numeric data with its name, unit, role, and value range.
+    /// All channels (series) in this dataset. Each channel describes one column of numeric data with its name, unit, role, and value range.
     /// </summary>
     public required IReadOnlyList<ChannelDescriptor> Channels { get; init; }
 
@@ -31,7 +31,7 @@ public sealed record DatasetMetadata
     public TimeRangeInfo TimeRange { get; init; } = TimeRangeInfo.Empty;
 
     /// <summary>
-    /// Coordinat reference system for spatial data.
+    /// Coordinate reference system for spatial data.
     /// </summary>
     public CoordinateReferenceInfo CoordinateReference { get; init; } = CoordinateReferenceInfo.None;
 
