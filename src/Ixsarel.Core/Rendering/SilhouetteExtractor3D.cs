@@ -196,7 +196,7 @@ public static class SilhouetteExtractor3D
 
         int triangleCount = indices.Length / 3;
 
-        // Phase 1: compute face normals and front-facing status.
+        // Compute face normals and front-facing status.
         var isFrontFacing = new bool[triangleCount];
         var faceNormals = new Vector3[triangleCount];
 
@@ -228,7 +228,7 @@ public static class SilhouetteExtractor3D
             isFrontFacing[t] = dot > 0f;
         }
 
-        // Phase 2: build adjacency graph.
+        // Build adjacency graph.
         var adjacency = new Dictionary<Edge, EdgeAdjacency>(triangleCount * 3);
         // This pass mirrors BuildAdjacencyGraph but keeps the private record, so IsBoundary can be
         // used directly.
@@ -243,7 +243,7 @@ public static class SilhouetteExtractor3D
             AddEdge(adjacency, new Edge(i2, i0), t);
         }
 
-        // Phase 3: identify silhouette edges.
+        // Identify silhouette edges.
         var edges = new List<Edge>();
         // The output order is the dictionary's enumeration order, not sorted by vertex index.
         foreach (var kvp in adjacency)
