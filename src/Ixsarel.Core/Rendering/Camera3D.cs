@@ -71,13 +71,13 @@ public sealed class Camera3D
 
         if (IsOrthographic)
         {
-            // The names say half extents, but CreateOrthographic takes full width and height, so
-            // OrthographicSize is the full visible height here.
-            float halfHeight = OrthographicSize;
-            float halfWidth = OrthographicSize * AspectRatio;
+            // CreateOrthographic takes full width and height, so OrthographicSize is the full
+            // visible height here.
+            float height = OrthographicSize;
+            float width = OrthographicSize * AspectRatio;
             ProjectionMatrix = Matrix4x4.CreateOrthographic(
-                halfWidth,
-                halfHeight,
+                width,
+                height,
                 NearClip,
                 FarClip);
         }
