@@ -66,7 +66,7 @@ public static class AmbientOcclusionBaker3D
             // unit length.
             Vector3 normal = normals[vi];
 
-            int occludedHits = 0;
+            int unoccludedRays = 0;
 
             for (int dir = 0; dir < hemisphereDirections.Length; dir++)
             {
@@ -96,13 +96,11 @@ public static class AmbientOcclusionBaker3D
                         config.MaxDistance);
                 }
 
-                // Despite its name, this counter holds the unoccluded rays, which makes the result
-                // a visibility value.
-                if (!hit) occludedHits++;
+                if (!hit) unoccludedRays++;
             }
 
             // Occlusion = visible / total (1.0 = unoccluded, 0.0 = fully occluded)
-            result[vi] = (float)occludedHits / hemisphereDirections.Length;
+            result[vi] = (float)unoccludedRays / hemisphereDirections.Length;
         }
 
         return result;
