@@ -367,8 +367,8 @@ public sealed class RayPicker3D
 
             // Filled by the backward scan. Index i holds the bounds of triangles i through
             // count-1.
-            var prefMin = new Vector3[count];
-            var prefMax = new Vector3[count];
+            var suffixMin = new Vector3[count];
+            var suffixMax = new Vector3[count];
 
             // Right suffix scan
             rightMin = new Vector3(float.MaxValue);
@@ -385,8 +385,8 @@ public sealed class RayPicker3D
                 rightMax = Vector3.Max(rightMax, vertices[b0]);
                 rightMax = Vector3.Max(rightMax, vertices[b1]);
                 rightMax = Vector3.Max(rightMax, vertices[b2]);
-                prefMin[i] = rightMin;
-                prefMax[i] = rightMax;
+                suffixMin[i] = rightMin;
+                suffixMax[i] = rightMax;
             }
 
             // Left scan — find best split
@@ -411,7 +411,7 @@ public sealed class RayPicker3D
                 int nr = count - nl;
 
                 float leftSA  = SurfaceArea(leftMin, leftMax);
-                float rightSA = SurfaceArea(prefMin[i + 1], prefMax[i + 1]);
+                float rightSA = SurfaceArea(suffixMin[i + 1], suffixMax[i + 1]);
                 // Example: parent area 10, left area 4 with 3 triangles, right area 6 with 5
                 // triangles gives cost (12+30)/10 = 4.2.
                 float cost    = (leftSA * nl + rightSA * nr) / parentSA;
