@@ -11,7 +11,7 @@ public enum Axis3D { X, Y, Z }
 
 public sealed class AxisLabelProjector3D
 {
-    public double MinSeparationPx { get; set; } = 20;
+    public double MinSeparationPx { get; set; } = DefaultMinSeparationPx;
     public double FontSize { get; set; } = 12;
     public ChartColor LabelColor { get; set; } = ChartColor.White;
     public double LabelOffsetPx { get; set; } = 8;

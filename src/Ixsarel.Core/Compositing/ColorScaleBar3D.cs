@@ -11,7 +11,7 @@ public sealed class ColorScaleBar3D
 {
     public const int DefaultGradientSteps = 64;
 
-    public int GradientSteps { get; set; } = 64;
+    public int GradientSteps { get; set; } = DefaultGradientSteps;
     public double BarWidth { get; set; } = 20;
     public double BarHeight { get; set; } // 0 = auto-size to viewport (60%)
     public double Margin { get; set; } = 16;
