@@ -222,7 +222,7 @@ public sealed class DeltaUpdateTracker3D
             float  pz   = row;
 
             double t = Math.Clamp((zRaw - minZ) / range, 0.0, 1.0);
-            var    col3d = Ixsarel.Core.Series.SurfaceMesh3DBuilder.PaletteColor3D(palette, t);
+            var    color = Ixsarel.Core.Series.SurfaceMesh3DBuilder.PaletteColor3D(palette, t);
 
             // existingVertices must hold at least Rows × Cols × 12 floats, with the vertices in
             // row-major order.
@@ -232,10 +232,10 @@ public sealed class DeltaUpdateTracker3D
             existingVertices[off + 2] = pz;
 
             // Floats 3 to 5 are left alone here; normals are written in the next pass.
-            existingVertices[off + 6] = col3d.R * (1f / 255f);
-            existingVertices[off + 7] = col3d.G * (1f / 255f);
-            existingVertices[off + 8] = col3d.B * (1f / 255f);
-            existingVertices[off + 9] = col3d.A * (1f / 255f);
+            existingVertices[off + 6] = color.R * (1f / 255f);
+            existingVertices[off + 7] = color.G * (1f / 255f);
+            existingVertices[off + 8] = color.B * (1f / 255f);
+            existingVertices[off + 9] = color.A * (1f / 255f);
 
             existingVertices[off + 10] = _cols > 1 ? (float)col / (_cols - 1) : 0f;
             existingVertices[off + 11] = _rows > 1 ? (float)row / (_rows - 1) : 0f;
