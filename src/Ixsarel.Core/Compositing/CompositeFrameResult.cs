@@ -3,7 +3,7 @@ using Ixsarel.Core.Commands;
 namespace Ixsarel.Core.Compositing;
 
 /// <summary>
-/// The output of a <see cref="FrameCompositor"/> pass: a set of command
+/// The output of a <see cref="CompositeRenderLayer3D"/> frame: a set of command
 /// streams ready to be replayed by a renderer, keyed by which renderer
 /// should consume each stream.
 /// </summary>
