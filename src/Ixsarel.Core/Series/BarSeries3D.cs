@@ -124,7 +124,7 @@ public sealed class BarSeries3D : I3DRenderableSeries
     /// </summary>
     private void BuildUnitBox()
     {
-        _boxVertexCache = new float[kBoxVertexCount * 12];
+        _boxVertexCache = new float[kBoxVertexCount * kFloatsPerVertex];
         _boxIndexCache  = new uint[kBoxIndexCount];
 
         int vi = 0;
