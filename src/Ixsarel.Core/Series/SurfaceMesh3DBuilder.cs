@@ -59,16 +59,16 @@ public static class SurfaceMesh3DBuilder
         double invRange = 1.0 / range;
         float heightScale = config.HeightScale;
 
-        // ---- Phase 1: Generate positions + colors ----
+        // ---- Generate positions + colors ----
         ComputePositionsAndColors(config, vertexData, rows, cols, minZ, invRange, heightScale);
 
-        // ---- Phase 2: Generate normals ----
+        // ---- Generate normals ----
         if (config.SmoothNormals)
             ComputeSmoothNormals(vertexData, rows, cols);
         else
             ComputeFlatNormals(vertexData, rows, cols);
 
-        // ---- Phase 3: Generate indices ----
+        // ---- Generate indices ----
         GenerateIndices(indices, rows, cols);
 
         return new MeshBuildResult(vertexCount, indexCount);
