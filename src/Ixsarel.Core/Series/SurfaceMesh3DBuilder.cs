@@ -82,16 +82,16 @@ public static class SurfaceMesh3DBuilder
         float heightScale)
     {
         var zValues = config.ZValues;
-        // Despite its name this is the column step: u runs from 0 to 1 across the columns.
+        // u runs from 0 to 1 across the columns and v across the rows.
         // Example: with 5 columns, c = 2 gives u = 0.5.
-        float invRows1 = 1.0f / (cols - 1);
-        float invRowsRows1 = 1.0f / (rows - 1);
+        float uStep = 1.0f / (cols - 1);
+        float vStep = 1.0f / (rows - 1);
 
         for (int r = 0; r < rows; r++)
         {
             // Each row array must hold at least cols values, or this loop throws.
             double[] rowData = zValues[r];
-            float v = r * invRowsRows1;
+            float v = r * vStep;
             float vNormPos = 2.0f * v - 1.0f;
 
             int rowBase = r * cols * FloatsPerVertex;
@@ -104,7 +104,7 @@ public static class SurfaceMesh3DBuilder
                 // instead of extending past them.
                 normalizedZ = Math.Clamp(normalizedZ, 0.0, 1.0);
 
-                float u = c * invRows1;
+                float u = c * uStep;
                 float uNormPos = 2.0f * u - 1.0f;
                 // Height spans -heightScale to +heightScale, and the grid spans -1 to 1 in X and
                 // Z.
