@@ -86,9 +86,9 @@ public sealed class PartialNormalUpdater
     /// </summary>
     public (int, int) GetUploadRange(int startRow, int endRow)
     {
-        int byteOffset = startRow * _cols * FloatsPerVertex;
+        int floatOffset = startRow * _cols * FloatsPerVertex;
         int floatCount = (endRow - startRow + 1) * _cols * FloatsPerVertex;
-        return (byteOffset, floatCount);
+        return (floatOffset, floatCount);
     }
     /// <summary>
     /// Spacing assumes the grid spans 2 units on each axis, so 5 columns give dx = 0.5.
