@@ -31,7 +31,7 @@ public sealed class RbfInterpolator
         // The fallback is chosen only by point count, so 9,999 points still take the dense RBF
         // path.
         if (xCoords.Length >= BilinearFallbackThreshold)
-            return InterpolateBilinear(xCoords, zCoords, values, gridRows, gridCols, xMin, xMax, zMin, zMax);
+            return InterpolateInverseDistance(xCoords, zCoords, values, gridRows, gridCols, xMin, xMax, zMin, zMax);
 
         return InterpolateRbf(xCoords, zCoords, values, gridRows, gridCols, xMin, xMax, zMin, zMax);
     }
@@ -97,7 +97,7 @@ public sealed class RbfInterpolator
         return result;
     }
 
-    private static double[][] InterpolateBilinear(
+    private static double[][] InterpolateInverseDistance(
         ReadOnlySpan<double> xCoords, ReadOnlySpan<double> zCoords, ReadOnlySpan<double> values,
         int gridRows, int gridCols,
         double xMin, double xMax, double zMin, double zMax)
