@@ -209,7 +209,7 @@ public sealed class WaterfallSeries3D : I3DRenderableSeries
             var row = _rows[rowIdx];
             var front = f * spacing; // Z increases for older frames
             // binCount is at least 2 here, so X always spans from 0 to 1 across the bins.
-            var xCoord = binCount > 1 ? 1f / (binCount - 1) : 1f;
+            var xStep = binCount > 1 ? 1f / (binCount - 1) : 1f;
             // Each frame starts where the previous one stopped writing, so indices stay valid even
             // if the previous row wrote fewer vertices.
             var vBase = (uint)(vertOffset / kFloatsPerVertex);
@@ -218,7 +218,7 @@ public sealed class WaterfallSeries3D : I3DRenderableSeries
             int binsToUse = Math.Min(row.Length, binCount);
             for (int j = 0; j < binsToUse; j++)
             {
-                var x = j * xCoord;
+                var x = j * xStep;
                 double rawDb = row[j];
                 double t = (rawDb - minDb) / dbRange;
                 // Height is clamped, but the palette receives the unclamped t, so values outside
