@@ -51,10 +51,10 @@ public sealed class MountainRenderableSeries : IRenderableSeries
 
         // Compute the baseline pixel Y, clamped to the series rect.
         double baselinePx = yCalc.GetCoordinate(Baseline);
-        var stroke = passData.SeriesRect;
+        var rect = passData.SeriesRect;
         // The baseline is clamped to the rect so an off-screen baseline closes the polygon at the
         // top or bottom edge instead.
-        baselinePx = System.Math.Max(stroke.Y, System.Math.Min(stroke.Bottom, baselinePx));
+        baselinePx = System.Math.Max(rect.Y, System.Math.Min(rect.Bottom, baselinePx));
 
         // ── Build the closed polygon: data points + two baseline-closing vertices ───────────
         var polyPoints = new Vec2[n + 2];
