@@ -104,12 +104,11 @@ public sealed class OctaveBandAnalyzerSeries : IRenderableSeries
 
         double dbRange = cfg.MaxDb - cfg.MinDb;
         double slotWidth = sr.Width / bandCount;
-        // Despite its name, this is the gap width: BarGapFraction of the slot, split evenly on
-        // both sides of the bar.
-        double barWidth = slotWidth * cfg.BarGapFraction;
+        // The gap width is BarGapFraction of the slot, split evenly on both sides of the bar.
+        double gapWidth = slotWidth * cfg.BarGapFraction;
         // What is left of the slot is the bar itself. With a 620 px rect, 31 bands and 0.15, the
         // slot is 20 px, the gap 3 px and the bar 17 px.
-        double barContentWidth = slotWidth - barWidth;
+        double barWidth = slotWidth - gapWidth;
 
         for (int i = 0; i < bandCount; i++)
         {
@@ -123,13 +122,13 @@ public sealed class OctaveBandAnalyzerSeries : IRenderableSeries
             double barHeight = frac * sr.Height;
 
             // Shifting by half the gap centres the bar in its slot.
-            double x = sr.X + i * slotWidth + barWidth / 2;
+            double x = sr.X + i * slotWidth + gapWidth / 2;
             double y = sr.Y + sr.Height - barHeight;
 
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.FillRect,
-                Bounds = new Rect(x, y, barContentWidth, barHeight),
+                Bounds = new Rect(x, y, barWidth, barHeight),
                 FillColor = cfg.BarColor
             });
         }
