@@ -388,28 +388,28 @@ public sealed class OscilloscopeSeries : IRenderableSeries
         }
 
         // Voltage delta display between two horizontal cursors
-        var xCursors = cfg.Cursors.Where(c => c.IsHorizontal).ToArray();
+        var horizontalCursors = cfg.Cursors.Where(c => c.IsHorizontal).ToArray();
         // Only the first two horizontal cursors are compared. The difference of their 0–1
         // positions spans VerticalDivs divisions of the trigger source channel's volts per division.
-        if (xCursors.Length >= 2)
+        if (horizontalCursors.Length >= 2)
         {
-            double dt = Math.Abs(xCursors[1].Position - xCursors[0].Position)
+            double dv = Math.Abs(horizontalCursors[1].Position - horizontalCursors[0].Position)
                 * cfg.VerticalDivs * (cfg.Channels.ElementAtOrDefault(cfg.Trigger.SourceChannel)?.VoltsPerDiv ?? 1.0);
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.DrawText,
                 P1 = new Vec2(sr.X + sr.Width - 80, sr.Y + 14),
-                Text = $"ΔV: {dt:F3}",
+                Text = $"ΔV: {dv:F3}",
                 FontSize = cfg.MeasurementFontSize,
                 StrokeColor = cfg.MeasurementColor
             });
         }
 
-        var yCursors = cfg.Cursors.Where(c => !c.IsHorizontal).ToArray();
-        if (yCursors.Length >= 2)
+        var verticalCursors = cfg.Cursors.Where(c => !c.IsHorizontal).ToArray();
+        if (verticalCursors.Length >= 2)
         {
             // Likewise, the first two vertical cursor fractions are converted with the time base.
-            double dt = Math.Abs(yCursors[1].Position - yCursors[0].Position) * cfg.HorizontalDivs * cfg.TimePerDiv;
+            double dt = Math.Abs(verticalCursors[1].Position - verticalCursors[0].Position) * cfg.HorizontalDivs * cfg.TimePerDiv;
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.DrawText,
@@ -538,11 +538,10 @@ public sealed class OscilloscopeSeries : IRenderableSeries
     public static double VoltageToY(Rect sr, OscilloscopeConfig cfg, OscilloscopeChannel ch, double voltage)
     {
         double zeroY = sr.Y + sr.Height / 2;
-        // Despite its name, this is pixels per volt. For example, a 400 px rect with 8 divisions
-        // and 1 V/div gives 50 px per volt.
-        double voltsPerPx = (sr.Height / cfg.VerticalDivs) / ch.VoltsPerDiv;
+        // For example, a 400 px rect with 8 divisions and 1 V/div gives 50 px per volt.
+        double pxPerVolt = (sr.Height / cfg.VerticalDivs) / ch.VoltsPerDiv;
         // The offset voltage is placed at the vertical centre. Higher voltages move up because
         // screen Y grows downward.
-        return zeroY - (voltage - ch.VerticalOffset) * voltsPerPx;
+        return zeroY - (voltage - ch.VerticalOffset) * pxPerVolt;
     }
 }
