@@ -76,8 +76,8 @@ public sealed class StackedBarRenderableSeries : IRenderableSeries
         double stepX = n > 1 ? (xs[n - 1] - xs[0]) / (n - 1) : 1.0;
         // Categories run along the Y axis here, so the bar thickness is the pixel distance of one
         // step on the Y calculator.
-        double halfPixel = System.Math.Abs(yCalc.GetCoordinate(xs[0] + stepX) - yCalc.GetCoordinate(xs[0]));
-        double barHeight = System.Math.Max(1.0, halfPixel * BarWidthFraction);
+        double stepPx = System.Math.Abs(yCalc.GetCoordinate(xs[0] + stepX) - yCalc.GetCoordinate(xs[0]));
+        double barHeight = System.Math.Max(1.0, stepPx * BarWidthFraction);
 
         double[]? perColumnTotal = null;
         if (IsStacked100)
