@@ -29,14 +29,14 @@ public sealed class ThermometerSeries : IRenderableSeries
         double thermWidth = Math.Min(r.Width * 0.12, 40);
         // The bulb radius is 1.2 × the tube width, so the bulb is wider than the tube. Example:
         // with a 400-wide rect, the width is 40 because of the cap, and the radius is 48.
-        double tubeRadius = thermWidth * 1.2;
+        double bulbRadius = thermWidth * 1.2;
         double totalHeight = r.Height * 0.75;
         // The bulb takes two radii out of the 75% height. On a short rect this can go negative,
         // which flips the tube upward.
-        double tubeHeight = totalHeight - tubeRadius * 2;
+        double tubeHeight = totalHeight - bulbRadius * 2;
         double tubeTop = r.Y + (r.Height - totalHeight) / 2;
         double tubeBottom = tubeTop + tubeHeight;
-        double bulbCenterY = tubeBottom + tubeRadius;
+        double bulbCenterY = tubeBottom + bulbRadius;
         double tubeX = r.X + r.Width / 2;
 
         // Background track
@@ -51,7 +51,7 @@ public sealed class ThermometerSeries : IRenderableSeries
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.FillEllipse,
-            Bounds = new Rect(tubeX - tubeRadius, bulbCenterY - tubeRadius, tubeRadius * 2, tubeRadius * 2),
+            Bounds = new Rect(tubeX - bulbRadius, bulbCenterY - bulbRadius, bulbRadius * 2, bulbRadius * 2),
             FillColor = cfg.BackgroundColor,
         });
 
@@ -68,7 +68,7 @@ public sealed class ThermometerSeries : IRenderableSeries
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.FillEllipse,
-            Bounds = new Rect(tubeX - tubeRadius * 0.7, bulbCenterY - tubeRadius * 0.7, tubeRadius * 1.4, tubeRadius * 1.4),
+            Bounds = new Rect(tubeX - bulbRadius * 0.7, bulbCenterY - bulbRadius * 0.7, bulbRadius * 1.4, bulbRadius * 1.4),
             FillColor = fillColor,
         });
 
@@ -97,7 +97,7 @@ public sealed class ThermometerSeries : IRenderableSeries
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.DrawEllipse,
-            Bounds = new Rect(tubeX - tubeRadius, bulbCenterY - tubeRadius, tubeRadius * 2, tubeRadius * 2),
+            Bounds = new Rect(tubeX - bulbRadius, bulbCenterY - bulbRadius, bulbRadius * 2, bulbRadius * 2),
             StrokeColor = cfg.OutlineColor,
             StrokeThickness = cfg.OutlineThickness,
         });
