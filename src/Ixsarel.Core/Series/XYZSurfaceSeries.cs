@@ -97,8 +97,8 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
                                               or SurfaceRenderMode.WireframeAndSolid;
 
         // Pre-compute projected screen positions for all grid vertices
-        var sx_pts = new (double sx, double sy)[rows, cols];
-        var valid  = new bool[rows, cols];
+        var screenPts = new (double sx, double sy)[rows, cols];
+        var isNaN     = new bool[rows, cols];
 
         for (int r = 0; r < rows; r++)
         {
@@ -109,10 +109,9 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
                 double z = cfg.ZValues[r][c];
                 if (double.IsNaN(z))
                 {
-                    // Despite its name, `valid` marks NaN vertices; any quad touching one is
-                    // skipped below.
-                    valid[r, c] = true;
-                    sx_pts[r, c] = (0, 0);
+                    // NaN vertices are marked; any quad touching one is skipped below.
+                    isNaN[r, c] = true;
+                    screenPts[r, c] = (0, 0);
                     continue;
                 }
 
@@ -123,7 +122,7 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
                 // dividing by zero.
                 double nz = zRange > 0 ? ((z - cfg.MinZ) / zRange) * 2 - 1 : 0;
 
-                sx_pts[r, c] = Project(nx, ny, nz, cfg.RotationDeg, cfg.TiltDeg, cx, cy, scale);
+                screenPts[r, c] = Project(nx, ny, nz, cfg.RotationDeg, cfg.TiltDeg, cx, cy, scale);
             }
         }
 
@@ -134,7 +133,7 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
             {
                 // Skipping a quad also drops its edges, so NaN vertices leave holes in both fill
                 // and wireframe.
-                if (valid[r, c] || valid[r, c + 1] || valid[r + 1, c] || valid[r + 1, c + 1])
+                if (isNaN[r, c] || isNaN[r, c + 1] || isNaN[r + 1, c] || isNaN[r + 1, c + 1])
                 {
                     continue;
                 }
@@ -154,10 +153,10 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
                     {
                         Type       = RenderCommandType.FillPolygon,
                         Points     = [
-                            new Vec2(sx_pts[r, c].sx,         sx_pts[r, c].sy),
-                            new Vec2(sx_pts[r, c + 1].sx,     sx_pts[r, c + 1].sy),
-                            new Vec2(sx_pts[r + 1, c + 1].sx, sx_pts[r + 1, c + 1].sy),
-                            new Vec2(sx_pts[r + 1, c].sx,     sx_pts[r + 1, c].sy),
+                            new Vec2(screenPts[r, c].sx,         screenPts[r, c].sy),
+                            new Vec2(screenPts[r, c + 1].sx,     screenPts[r, c + 1].sy),
+                            new Vec2(screenPts[r + 1, c + 1].sx, screenPts[r + 1, c + 1].sy),
+                            new Vec2(screenPts[r + 1, c].sx,     screenPts[r + 1, c].sy),
                         ],
                         PointCount = 4,
                         FillColor  = color,
@@ -172,16 +171,16 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
                     commands.Add(new RenderCommand
                     {
                         Type            = RenderCommandType.DrawLine,
-                        P1              = new Vec2(sx_pts[r, c].sx,     sx_pts[r, c].sy),
-                        P2              = new Vec2(sx_pts[r, c + 1].sx, sx_pts[r, c + 1].sy),
+                        P1              = new Vec2(screenPts[r, c].sx,     screenPts[r, c].sy),
+                        P2              = new Vec2(screenPts[r, c + 1].sx, screenPts[r, c + 1].sy),
                         StrokeColor     = cfg.WireframeColor,
                         StrokeThickness = cfg.WireframeThickness,
                     });
                     commands.Add(new RenderCommand
                     {
                         Type            = RenderCommandType.DrawLine,
-                        P1              = new Vec2(sx_pts[r, c].sx,     sx_pts[r, c].sy),
-                        P2              = new Vec2(sx_pts[r + 1, c].sx, sx_pts[r + 1, c].sy),
+                        P1              = new Vec2(screenPts[r, c].sx,     screenPts[r, c].sy),
+                        P2              = new Vec2(screenPts[r + 1, c].sx, screenPts[r + 1, c].sy),
                         StrokeColor     = cfg.WireframeColor,
                         StrokeThickness = cfg.WireframeThickness,
                     });
@@ -192,8 +191,8 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
                         commands.Add(new RenderCommand
                         {
                             Type            = RenderCommandType.DrawLine,
-                            P1              = new Vec2(sx_pts[r + 1, c].sx,     sx_pts[r + 1, c].sy),
-                            P2              = new Vec2(sx_pts[r + 1, c + 1].sx, sx_pts[r + 1, c + 1].sy),
+                            P1              = new Vec2(screenPts[r + 1, c].sx,     screenPts[r + 1, c].sy),
+                            P2              = new Vec2(screenPts[r + 1, c + 1].sx, screenPts[r + 1, c + 1].sy),
                             StrokeColor     = cfg.WireframeColor,
                             StrokeThickness = cfg.WireframeThickness,
                         });
@@ -204,8 +203,8 @@ public sealed class XYZSurfaceSeries : IRenderableSeries
                         commands.Add(new RenderCommand
                         {
                             Type            = RenderCommandType.DrawLine,
-                            P1              = new Vec2(sx_pts[r, c + 1].sx,     sx_pts[r, c + 1].sy),
-                            P2              = new Vec2(sx_pts[r + 1, c + 1].sx, sx_pts[r + 1, c + 1].sy),
+                            P1              = new Vec2(screenPts[r, c + 1].sx,     screenPts[r, c + 1].sy),
+                            P2              = new Vec2(screenPts[r + 1, c + 1].sx, screenPts[r + 1, c + 1].sy),
                             StrokeColor     = cfg.WireframeColor,
                             StrokeThickness = cfg.WireframeThickness,
                         });
