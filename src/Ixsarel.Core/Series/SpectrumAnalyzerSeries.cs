@@ -74,9 +74,9 @@ public sealed class SpectrumAnalyzerSeries : IRenderableSeries
         // Each bin gets an equal slot across the full width, whatever the frequency scale setting.
         // BarGapFraction is split evenly on both sides, so 0.15 of a 10 px slot leaves 0.75 px
         // each side of an 8.5 px bar.
-        double barW = sr.Width / count;
-        double gap = barW * cfg.BarGapFraction;
-        double w = barW - gap;
+        double slotWidth = sr.Width / count;
+        double gap = slotWidth * cfg.BarGapFraction;
+        double barWidth = slotWidth - gap;
         // MaxDb defaults to 0, giving a 120 dB range with the default MinDb. A zero range flattens
         // every bar to zero height instead of dividing by zero.
         double range = cfg.MaxDb - cfg.MinDb;
@@ -88,7 +88,7 @@ public sealed class SpectrumAnalyzerSeries : IRenderableSeries
             double db = System.Math.Clamp(cfg.Magnitudes[i], cfg.MinDb, cfg.MaxDb);
             double norm = range != 0 ? (db - cfg.MinDb) / range : 0.0;
             double barH = norm * sr.Height;
-            double bx = sr.X + i * barW + gap / 2.0;
+            double bx = sr.X + i * slotWidth + gap / 2.0;
             double by = sr.Y + sr.Height - barH;
 
             // Color from bar color to bar top color based on height
@@ -97,7 +97,7 @@ public sealed class SpectrumAnalyzerSeries : IRenderableSeries
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.FillRect,
-                Bounds = new Rect(bx, by, w, barH),
+                Bounds = new Rect(bx, by, barWidth, barH),
                 FillColor = color
             });
         }
@@ -114,13 +114,13 @@ public sealed class SpectrumAnalyzerSeries : IRenderableSeries
                 double py = sr.Y + sr.Height - norm * sr.Height;
                 // Peaks use the same X and width as the bars, so each marker sits exactly over its
                 // bar.
-                double px = sr.X + i * barW + gap / 2.0;
+                double px = sr.X + i * slotWidth + gap / 2.0;
 
                 commands.Add(new RenderCommand
                 {
                     Type = RenderCommandType.DrawLine,
                     P1 = new Vec2(px, py),
-                    P2 = new Vec2(px + w, py),
+                    P2 = new Vec2(px + barWidth, py),
                     StrokeColor = cfg.PeakColor,
                     StrokeThickness = 2.0
                 });
