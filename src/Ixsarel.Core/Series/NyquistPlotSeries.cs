@@ -167,7 +167,7 @@ public sealed class NyquistPlotSeries : IRenderableSeries
             // the start colour, and t reaches (n-2)/(n-1), so the end colour itself is never fully
             // reached.
             double t = (double)i / (cfg.Points.Length - 1);
-            var phaseColor = SpectrumAnalyzerSeries.LerpColor(cfg.TraceStartColor, cfg.TraceEndColor, t);
+            var segmentColor = SpectrumAnalyzerSeries.LerpColor(cfg.TraceStartColor, cfg.TraceEndColor, t);
 
             var (sx1, sy1) = ComplexToScreen(cfg.Points[i].Real, cfg.Points[i].Imaginary,
                 cx, cy, halfSize, cfg.ViewRange);
@@ -179,7 +179,7 @@ public sealed class NyquistPlotSeries : IRenderableSeries
                 Type = RenderCommandType.DrawLine,
                 P1 = new Vec2(sx1, sy1),
                 P2 = new Vec2(sx2, sy2),
-                StrokeColor = phaseColor,
+                StrokeColor = segmentColor,
                 StrokeThickness = 1.5,
             });
         }
