@@ -18,8 +18,8 @@ public sealed class SkyViewConfig
 {
     public SatelliteInfo[] Satellites { get; set; } = [];
     /// <summary>
-    /// MaxSnr, MinSatSize and MaxSatSize suggest that dot size scales with SNR, but no code here
-    /// reads them.
+    /// SkyViewSeries scales each satellite dot from MinSatSize to MaxSatSize as its SNR rises from 0
+    /// to MaxSnr.
     /// </summary>
     public double MaxSnr { get; init; } = 50.0;
     public double MinSatSize { get; init; } = 6.0;
