@@ -26,7 +26,7 @@ public sealed record DatasetMetadata
     public required IReadOnlyList<ChannelDescriptor> Channels { get; init; }
 
     /// <summary>
-    /// Time range of data in Unix nanoseconds.
+    /// Time range of data, as UTC start and end times.
     /// </summary>
     public TimeRangeInfo TimeRange { get; init; } = TimeRangeInfo.Empty;
 

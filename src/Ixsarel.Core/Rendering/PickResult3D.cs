@@ -4,7 +4,7 @@ namespace Ixsarel.Core.Rendering;
 
 /// <summary>
 /// Result of a 3D ray pick.
-/// <see cref="None"/> represents a miss (negative indices, infinite distance).
+/// <see cref="None"/> represents a miss (negative indices, distance <see cref="float.MaxValue"/>).
 /// </summary>
 public readonly struct PickResult3D
 {

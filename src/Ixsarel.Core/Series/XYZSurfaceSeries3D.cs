@@ -52,7 +52,7 @@ public sealed class XYZSurfaceSeries3D : I3DRenderableSeries
     /// <summary>True when mesh cache needs rebuilding.</summary>
     public bool IsDirty => _dirty;
 
-    /// <summary>Get the latest build result (vertex count, index count, generation time).</summary>
+    /// <summary>Get the latest build result (vertex count, index count).</summary>
     public MeshBuildResult LastBuildResult => _lastBuildResult;
 
     public void OnDraw3D(Commands.RenderCommandList3D commands, Rendering.RenderPassData3D passData)
