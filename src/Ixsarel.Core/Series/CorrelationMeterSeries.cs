@@ -51,9 +51,9 @@ public sealed class CorrelationMeterSeries : IRenderableSeries
         var cfg = Config;
         var sr = passData.SeriesRect;
 
-        // Despite its name this is the full side of a square plot area, the smaller of width and
-        // height, centred in the series rect. Later code halves it.
-        double halfSize = Math.Min(sr.Width, sr.Height);
+        // This is the full side of a square plot area, the smaller of width and height, centred
+        // in the series rect. Later code halves it.
+        double side = Math.Min(sr.Width, sr.Height);
         double cx = sr.X + sr.Width / 2;
         double cy = sr.Y + sr.Height / 2;
 
@@ -61,7 +61,7 @@ public sealed class CorrelationMeterSeries : IRenderableSeries
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.FillRect,
-            Bounds = new Rect(cx - halfSize / 2, cy - halfSize / 2, halfSize, halfSize),
+            Bounds = new Rect(cx - side / 2, cy - side / 2, side, side),
             FillColor = cfg.BackgroundColor
         });
 
@@ -69,16 +69,16 @@ public sealed class CorrelationMeterSeries : IRenderableSeries
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.DrawLine,
-            P1 = new Vec2(cx - halfSize / 2, cy),
-            P2 = new Vec2(cx + halfSize / 2, cy),
+            P1 = new Vec2(cx - side / 2, cy),
+            P2 = new Vec2(cx + side / 2, cy),
             StrokeColor = cfg.CrosshairColor,
             StrokeThickness = 0.5
         });
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.DrawLine,
-            P1 = new Vec2(cx, cy - halfSize / 2),
-            P2 = new Vec2(cx, cy + halfSize / 2),
+            P1 = new Vec2(cx, cy - side / 2),
+            P2 = new Vec2(cx, cy + side / 2),
             StrokeColor = cfg.CrosshairColor,
             StrokeThickness = 0.5
         });
@@ -91,7 +91,7 @@ public sealed class CorrelationMeterSeries : IRenderableSeries
         // A unit input maps to half the square's side from the centre. For example, L = R = 1
         // gives xCorr 1, which lands on the right edge. Samples beyond ±1 are not clamped and are
         // drawn outside the square.
-        double scale = halfSize / 2;
+        double scale = side / 2;
 
         for (int i = 0; i < count; i++)
         {
