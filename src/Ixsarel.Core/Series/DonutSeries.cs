@@ -71,9 +71,9 @@ public sealed class DonutSeries : IRenderableSeries
             // later slices keep their positions.
             if (sweep < 0.001) { startAngle += sweep; continue; }
 
-            // Half the gap is taken from each side of the slice, so the name marks the drawn
-            // start, not the middle.
-            double midAngle   = startAngle + gapRad / 2.0;
+            // Half the gap is taken from each side of the slice, so the drawn arc starts half a
+            // gap after startAngle.
+            double arcStart   = startAngle + gapRad / 2.0;
             double arcSweep   = sweep - gapRad;
             // When the gap is wider than the slice, nothing is drawn for it.
             if (arcSweep < 0.001) { startAngle += sweep; continue; }
@@ -83,7 +83,7 @@ public sealed class DonutSeries : IRenderableSeries
             if (seg.IsSelected)
             {
                 // Selected slices move outward along their drawn bisector.
-                double eAngle = midAngle + arcSweep / 2.0;
+                double eAngle = arcStart + arcSweep / 2.0;
                 exOff = System.Math.Cos(eAngle) * cfg.ExplodeDistance;
                 eyOff = System.Math.Sin(eAngle) * cfg.ExplodeDistance;
             }
@@ -101,7 +101,7 @@ public sealed class DonutSeries : IRenderableSeries
             {
                 // t runs from 0 to 1 inclusive, so both arc ends land exactly on the gap edges.
                 double t  = (double)j / (arcPts - 1);
-                double a  = midAngle + t * arcSweep;
+                double a  = arcStart + t * arcSweep;
                 pts[j]    = new Vec2(cx + exOff + System.Math.Cos(a) * oR, cy + eyOff + System.Math.Sin(a) * oR);
             }
             for (int j = 0; j < arcPts; j++)
@@ -109,7 +109,7 @@ public sealed class DonutSeries : IRenderableSeries
                 // The inner arc runs backwards so the outline closes as one simple ring polygon
                 // without crossing itself.
                 double t  = (double)(arcPts - 1 - j) / (arcPts - 1);
-                double a  = midAngle + t * arcSweep;
+                double a  = arcStart + t * arcSweep;
                 pts[arcPts + j] = new Vec2(cx + exOff + System.Math.Cos(a) * rInner, cy + eyOff + System.Math.Sin(a) * rInner);
             }
 
@@ -130,7 +130,7 @@ public sealed class DonutSeries : IRenderableSeries
             });
 
             // ── Label / callout line ──────────────────────────────────────
-            double labelAngle  = midAngle + arcSweep / 2.0;
+            double labelAngle  = arcStart + arcSweep / 2.0;
             // Width is estimated from character count, not measured text.
             double labelCharW  = cfg.FontSize * 0.55;   // estimated char width
             double labelH      = cfg.FontSize * 1.25;
