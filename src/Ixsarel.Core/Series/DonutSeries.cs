@@ -95,8 +95,8 @@ public sealed class DonutSeries : IRenderableSeries
 
             // Build wedge polygon (outer arc + inner arc)
             int  arcPts = ArcPointsPerSegment;
-            int  total_pts = arcPts * 2;
-            var  pts = new Vec2[total_pts];
+            int  totalPts = arcPts * 2;
+            var  pts = new Vec2[totalPts];
             for (int j = 0; j < arcPts; j++)
             {
                 // t runs from 0 to 1 inclusive, so both arc ends land exactly on the gap edges.
@@ -121,7 +121,7 @@ public sealed class DonutSeries : IRenderableSeries
             {
                 Type         = RenderCommandType.FillPolygon,
                 Points       = pts,
-                PointCount   = total_pts,
+                PointCount   = totalPts,
                 FillColor    = fillColor,
                 StrokeColor  = cfg.StrokeColor,
                 StrokeThickness = cfg.StrokeThickness,
@@ -141,7 +141,7 @@ public sealed class DonutSeries : IRenderableSeries
             string[] lines     = pctStr != null ? [labelStr, pctStr] : [labelStr];
             // Width follows the longer of the two lines, since they are stacked.
             double labelW      = System.Math.Max(labelStr.Length, pctStr?.Length ?? 0) * labelCharW;
-            double labelLines  = pctStr != null ? labelH * 2 : labelH;
+            double labelBlockH = pctStr != null ? labelH * 2 : labelH;
 
             if (cfg.LabelPlacement == (int)DonutLabelPlacement.Inside)
             {
@@ -158,7 +158,7 @@ public sealed class DonutSeries : IRenderableSeries
                     commands.Add(new RenderCommand
                     {
                         Type        = RenderCommandType.DrawText,
-                        P1          = new Vec2(lx - labelW / 2, ly - labelLines / 2 + k * labelH),
+                        P1          = new Vec2(lx - labelW / 2, ly - labelBlockH / 2 + k * labelH),
                         Text        = lines[k],
                         FontSize    = cfg.FontSize,
                         StrokeColor = cfg.LabelColor,
@@ -214,7 +214,7 @@ public sealed class DonutSeries : IRenderableSeries
 
                 // Text starts one elbow leg past the bend, on the same side as the horizontal leg.
                 double textX = isRight ? elbX + elbW : elbX - elbW - labelW;
-                double textY = elbY - labelLines / 2;
+                double textY = elbY - labelBlockH / 2;
                 for (int k = 0; k < lines.Length; k++)
                 commands.Add(new RenderCommand
                 {
@@ -266,11 +266,11 @@ public sealed class DonutSeries : IRenderableSeries
         for (int i = 0; i < segs.Length; i++)
         {
             double sweep = (segs[i].Value / total) * 2.0 * System.Math.PI;
-            double end2  = start + sweep;
+            double end   = start + sweep;
             // Gaps, explode offsets and skipped tiny slices are ignored here, so a point in a gap
             // counts as the neighbouring slice.
-            if (angle >= start && angle < end2) return i;
-            start = end2;
+            if (angle >= start && angle < end) return i;
+            start = end;
         }
         return -1;
     }
