@@ -25,7 +25,7 @@ public sealed class DonutConfig
     public double InnerRadiusFraction { get; set; } = 0.55;
     public double GapDeg { get; set; } = 1.5;
     public double ExplodeDistance { get; set; } = 12;
-    public int LabelPlacement { get; set; } = 1;
+    public int LabelPlacement { get; set; } = (int)DonutLabelPlacement.Outside;
     public ChartColor BackgroundColor { get; set; } = ChartColor.FromRgb(24, 24, 37);
     public ChartColor StrokeColor { get; set; } = ChartColor.FromRgb(24, 24, 37);
     public double StrokeThickness { get; set; } = 1.5;
