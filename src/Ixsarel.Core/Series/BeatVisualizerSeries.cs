@@ -155,11 +155,10 @@ public sealed class BeatVisualizerSeries : IRenderableSeries
     private static void DrawBarIndicator(RenderCommandList commands, Rect sr, BeatVisualizerConfig cfg)
     {
         // Beat phase indicator circles at the bottom
-        double dotRadius = 10;
+        double dotDiameter = 10;
         double dotSpacing = 8;
-        // Dots are dotRadius wide, so the value is used as the diameter. Example: 4 beats gives
-        // 4*10 + 3*8 = 64 units total width.
-        double totalWidth = cfg.BeatsPerBar * dotRadius + (cfg.BeatsPerBar - 1) * dotSpacing;
+        // Example: 4 beats gives 4*10 + 3*8 = 64 units total width.
+        double totalWidth = cfg.BeatsPerBar * dotDiameter + (cfg.BeatsPerBar - 1) * dotSpacing;
         double startX = sr.X + (sr.Width - totalWidth) / 2;
         double y = sr.Y + sr.Height - 20;
 
@@ -175,7 +174,7 @@ public sealed class BeatVisualizerSeries : IRenderableSeries
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.FillEllipse,
-                Bounds = new Rect(startX + i * (dotRadius + dotSpacing), y, dotRadius, dotRadius),
+                Bounds = new Rect(startX + i * (dotDiameter + dotSpacing), y, dotDiameter, dotDiameter),
                 FillColor = color,
             });
         }
