@@ -120,20 +120,20 @@ public sealed class BatteryIndicatorWidget : IRenderableSeries
         {
             // The bolt is centred on the body and sized from its height, so it scales with the
             // gauge.
-            double bx2 = bx + bw / 2, by2 = by + bh / 2;
-            double bs = bh * 0.35;
+            double boltX = bx + bw / 2, boltY = by + bh / 2;
+            double boltSize = bh * 0.35;
             // Simple ⚡ bolt using polygon points
             commands.Add(new RenderCommand
             {
                 Type = RenderCommandType.FillPolygon,
                 Points = new[]
                 {
-                    new Vec2(bx2, by2 - bs),
-                    new Vec2(bx2 - bs*0.5, by2),
-                    new Vec2(bx2 + bs*0.1, by2),
-                    new Vec2(bx2,    by2 + bs),
-                    new Vec2(bx2 + bs*0.5, by2),
-                    new Vec2(bx2 - bs*0.1, by2)
+                    new Vec2(boltX, boltY - boltSize),
+                    new Vec2(boltX - boltSize*0.5, boltY),
+                    new Vec2(boltX + boltSize*0.1, boltY),
+                    new Vec2(boltX, boltY + boltSize),
+                    new Vec2(boltX + boltSize*0.5, boltY),
+                    new Vec2(boltX - boltSize*0.1, boltY)
                 },
                 PointCount = 6,
                 FillColor = ChartColor.FromRgb(255, 220, 0)
