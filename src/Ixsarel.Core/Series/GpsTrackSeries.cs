@@ -181,14 +181,14 @@ public sealed class GpsTrackSeries : IRenderableSeries
         double arrowLen = cfg.LiveDotSize * 1.5;
         // The heading is compass-style, 0 = north and clockwise, hence sin for x and minus cos for
         // y.
-        double ax2 = lx + Math.Sin(headingRad) * arrowLen;
-        double ay2 = ly - Math.Cos(headingRad) * arrowLen; // screen Y is down
+        double tipX = lx + Math.Sin(headingRad) * arrowLen;
+        double tipY = ly - Math.Cos(headingRad) * arrowLen; // screen Y is down
 
         commands.Add(new RenderCommand
         {
             Type = RenderCommandType.DrawLine,
             P1 = new Vec2(lx, ly),
-            P2 = new Vec2(ax2, ay2),
+            P2 = new Vec2(tipX, tipY),
             StrokeColor = cfg.LiveDotColor,
             StrokeThickness = 2
         });
