@@ -130,8 +130,8 @@ public sealed class BoxPlotRenderableSeries : IRenderableSeries
     private void DrawBox(RenderCommandList commands, CoordinateCalculator xCalc, CoordinateCalculator yCalc,
         double x, double min, double q1, double median, double q3, double max, double[]? outliers, int index, int totalCount)
     {
-        const double _outlierSize = 6d;
-        const double _outlierStrokeThickness = 1d;
+        const double outlierSize = 6d;
+        const double outlierStrokeThickness = 1d;
 
         double categoryWidth = 1d;
         // The box width comes from the pixel span of one data unit on the X axis, so it scales
@@ -178,9 +178,9 @@ public sealed class BoxPlotRenderableSeries : IRenderableSeries
                 commands.Add(new RenderCommand
                 {
                     Type = RenderCommandType.DrawEllipse,
-                    Bounds = new Rect(cx - _outlierSize / 2d, outlierY - _outlierSize / 2d, _outlierSize, _outlierSize),
+                    Bounds = new Rect(cx - outlierSize / 2d, outlierY - outlierSize / 2d, outlierSize, outlierSize),
                     StrokeColor = OutlierStroke,
-                    StrokeThickness = _outlierStrokeThickness,
+                    StrokeThickness = outlierStrokeThickness,
                 });
             }
         }
