@@ -61,7 +61,7 @@ public sealed class DataTableWidget : IRenderableSeries
     {
         _rows.Add(new DataTableRow { Timestamp = timestamp, Value = value, Delta = delta, Rate = rate });
         // If MaxRows is zero or negative, every row is removed, including the one just added.
-        while ((_rows.Count > (Config.MaxRows * 2)))
+        while (_rows.Count > Config.MaxRows * 2)
         {
             _rows.RemoveAt(0);
         }
@@ -78,31 +78,30 @@ public sealed class DataTableWidget : IRenderableSeries
         // rows are left.
         if (cfg.FilterMinValue.HasValue)
         {
-            filtered = filtered.Where((DataTableRow r) => r.Value >= cfg.FilterMinValue.Value);
+            filtered = filtered.Where(r => r.Value >= cfg.FilterMinValue.Value);
         }
         if (cfg.FilterMaxValue.HasValue)
         {
-            filtered = filtered.Where((DataTableRow r) => r.Value <= cfg.FilterMaxValue.Value);
+            filtered = filtered.Where(r => r.Value <= cfg.FilterMaxValue.Value);
         }
         IOrderedEnumerable<DataTableRow> ordered;
         switch (cfg.SortColumn)
         {
             case DataTableColumn.Value:
-                ordered = (cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy((DataTableRow r) => r.Value) : filtered.OrderByDescending((DataTableRow r) => r.Value));
+                ordered = cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy(r => r.Value) : filtered.OrderByDescending(r => r.Value);
                 break;
             case DataTableColumn.Delta:
-                ordered = (cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy((DataTableRow r) => r.Delta) : filtered.OrderByDescending((DataTableRow r) => r.Delta));
+                ordered = cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy(r => r.Delta) : filtered.OrderByDescending(r => r.Delta);
                 break;
             case DataTableColumn.Rate:
-                ordered = (cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy((DataTableRow r) => r.Rate) : filtered.OrderByDescending((DataTableRow r) => r.Rate));
+                ordered = cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy(r => r.Rate) : filtered.OrderByDescending(r => r.Rate);
                 break;
             // Timestamp and any other column sort by time.
             default:
-                ordered = (cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy((DataTableRow r) => r.Timestamp) : filtered.OrderByDescending((DataTableRow r) => r.Timestamp));
+                ordered = cfg.SortOrder == DataTableSortOrder.Ascending ? filtered.OrderBy(r => r.Timestamp) : filtered.OrderByDescending(r => r.Timestamp);
                 break;
         }
-        filtered = ordered;
-        return filtered.Take(cfg.MaxRows).ToArray();
+        return ordered.Take(cfg.MaxRows).ToArray();
     }
 
     /// <summary>
