@@ -72,9 +72,9 @@ public enum HeatmapPalette
 }
 
 /// <summary>
-/// Down, Stable and Up are 0, 1 and 2, so numeric comparisons follow that order.
+/// Indicates the current trend direction of a sparkline data series. Down, Stable and Up are 0, 1
+/// and 2, so numeric comparisons follow that order.
 /// </summary>
-/// <summary>Indicates the current trend direction of a sparkline data series.</summary>
 public enum TrendDirection {
     Down,
     Stable,
