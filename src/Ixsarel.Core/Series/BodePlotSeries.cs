@@ -1,7 +1,6 @@
 using Ixsarel.Core.Commands;
 using Ixsarel.Core.Primitives;
 using Ixsarel.Core.Rendering;
-using Ixsarel.Core.Series;
 using Ixsarel.Data.Series;
 
 namespace Ixsarel.Core.Series;

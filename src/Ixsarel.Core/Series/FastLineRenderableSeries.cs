@@ -70,8 +70,8 @@ public sealed class FastLineRenderableSeries : IRenderableSeries
         ReadOnlySpan<double> xs,
         ReadOnlySpan<double> ys,
         int count,
-        Ixsarel.Core.Math.CoordinateCalculator xCalc,
-        Ixsarel.Core.Math.CoordinateCalculator yCalc,
+        CoordinateCalculator xCalc,
+        CoordinateCalculator yCalc,
         ChartColor stroke)
     {
         // Rent temporary buffers
@@ -115,8 +115,8 @@ public sealed class FastLineRenderableSeries : IRenderableSeries
         ReadOnlySpan<double> xs,
         ReadOnlySpan<double> ys,
         int count,
-        Ixsarel.Core.Math.CoordinateCalculator xCalc,
-        Ixsarel.Core.Math.CoordinateCalculator yCalc,
+        CoordinateCalculator xCalc,
+        CoordinateCalculator yCalc,
         ChartColor stroke)
     {
         // One segment per gap would give straight chords, and zero or fewer would give no gap
