@@ -71,9 +71,9 @@ public sealed class DonutSeries : IRenderableSeries
             // later slices keep their positions.
             if (sweep < 0.001) { startAngle += sweep; continue; }
 
-            // Half the gap is taken from each side of the slice, so the name marks the drawn
-            // start, not the middle.
-            double midAngle   = startAngle + gapRad / 2.0;
+            // Half the gap is taken from each side of the slice, so the drawn arc starts half a
+            // gap after startAngle.
+            double arcStart   = startAngle + gapRad / 2.0;
             double arcSweep   = sweep - gapRad;
             // When the gap is wider than the slice, nothing is drawn for it.
             if (arcSweep < 0.001) { startAngle += sweep; continue; }
@@ -83,7 +83,7 @@ public sealed class DonutSeries : IRenderableSeries
             if (seg.IsSelected)
             {
                 // Selected slices move outward along their drawn bisector.
-                double eAngle = midAngle + arcSweep / 2.0;
+                double eAngle = arcStart + arcSweep / 2.0;
                 exOff = System.Math.Cos(eAngle) * cfg.ExplodeDistance;
                 eyOff = System.Math.Sin(eAngle) * cfg.ExplodeDistance;
             }
@@ -95,13 +95,13 @@ public sealed class DonutSeries : IRenderableSeries
 
             // Build wedge polygon (outer arc + inner arc)
             int  arcPts = ArcPointsPerSegment;
-            int  total_pts = arcPts * 2;
-            var  pts = new Vec2[total_pts];
+            int  totalPts = arcPts * 2;
+            var  pts = new Vec2[totalPts];
             for (int j = 0; j < arcPts; j++)
             {
                 // t runs from 0 to 1 inclusive, so both arc ends land exactly on the gap edges.
                 double t  = (double)j / (arcPts - 1);
-                double a  = midAngle + t * arcSweep;
+                double a  = arcStart + t * arcSweep;
                 pts[j]    = new Vec2(cx + exOff + System.Math.Cos(a) * oR, cy + eyOff + System.Math.Sin(a) * oR);
             }
             for (int j = 0; j < arcPts; j++)
@@ -109,7 +109,7 @@ public sealed class DonutSeries : IRenderableSeries
                 // The inner arc runs backwards so the outline closes as one simple ring polygon
                 // without crossing itself.
                 double t  = (double)(arcPts - 1 - j) / (arcPts - 1);
-                double a  = midAngle + t * arcSweep;
+                double a  = arcStart + t * arcSweep;
                 pts[arcPts + j] = new Vec2(cx + exOff + System.Math.Cos(a) * rInner, cy + eyOff + System.Math.Sin(a) * rInner);
             }
 
@@ -121,7 +121,7 @@ public sealed class DonutSeries : IRenderableSeries
             {
                 Type         = RenderCommandType.FillPolygon,
                 Points       = pts,
-                PointCount   = total_pts,
+                PointCount   = totalPts,
                 FillColor    = fillColor,
                 StrokeColor  = cfg.StrokeColor,
                 StrokeThickness = cfg.StrokeThickness,
@@ -130,7 +130,7 @@ public sealed class DonutSeries : IRenderableSeries
             });
 
             // ── Label / callout line ──────────────────────────────────────
-            double labelAngle  = midAngle + arcSweep / 2.0;
+            double labelAngle  = arcStart + arcSweep / 2.0;
             // Width is estimated from character count, not measured text.
             double labelCharW  = cfg.FontSize * 0.55;   // estimated char width
             double labelH      = cfg.FontSize * 1.25;
@@ -141,7 +141,7 @@ public sealed class DonutSeries : IRenderableSeries
             string[] lines     = pctStr != null ? [labelStr, pctStr] : [labelStr];
             // Width follows the longer of the two lines, since they are stacked.
             double labelW      = System.Math.Max(labelStr.Length, pctStr?.Length ?? 0) * labelCharW;
-            double labelLines  = pctStr != null ? labelH * 2 : labelH;
+            double labelBlockH = pctStr != null ? labelH * 2 : labelH;
 
             if (cfg.LabelPlacement == (int)DonutLabelPlacement.Inside)
             {
@@ -158,7 +158,7 @@ public sealed class DonutSeries : IRenderableSeries
                     commands.Add(new RenderCommand
                     {
                         Type        = RenderCommandType.DrawText,
-                        P1          = new Vec2(lx - labelW / 2, ly - labelLines / 2 + k * labelH),
+                        P1          = new Vec2(lx - labelW / 2, ly - labelBlockH / 2 + k * labelH),
                         Text        = lines[k],
                         FontSize    = cfg.FontSize,
                         StrokeColor = cfg.LabelColor,
@@ -214,7 +214,7 @@ public sealed class DonutSeries : IRenderableSeries
 
                 // Text starts one elbow leg past the bend, on the same side as the horizontal leg.
                 double textX = isRight ? elbX + elbW : elbX - elbW - labelW;
-                double textY = elbY - labelLines / 2;
+                double textY = elbY - labelBlockH / 2;
                 for (int k = 0; k < lines.Length; k++)
                 commands.Add(new RenderCommand
                 {
@@ -266,11 +266,11 @@ public sealed class DonutSeries : IRenderableSeries
         for (int i = 0; i < segs.Length; i++)
         {
             double sweep = (segs[i].Value / total) * 2.0 * System.Math.PI;
-            double end2  = start + sweep;
+            double end   = start + sweep;
             // Gaps, explode offsets and skipped tiny slices are ignored here, so a point in a gap
             // counts as the neighbouring slice.
-            if (angle >= start && angle < end2) return i;
-            start = end2;
+            if (angle >= start && angle < end) return i;
+            start = end;
         }
         return -1;
     }
