@@ -847,7 +847,7 @@ public sealed class ChartSurface : IDisposable
                     MergeRange(xId, new DoubleRange(dataSeries.XRange.Min - 0.5, dataSeries.XRange.Max + 0.5));
 
                 if (dataSeries.YRange is { IsValid: true } yr)
-                    MergeRange(yId, dataSeries.YRange);
+                    MergeRange(yId, yr);
                 else if (dataSeries.Count == 1)
                     MergeRange(yId, new DoubleRange(dataSeries.YRange.Min - 0.5, dataSeries.YRange.Max + 0.5));
             }
